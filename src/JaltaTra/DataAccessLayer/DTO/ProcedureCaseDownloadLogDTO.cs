@@ -1,0 +1,9 @@
+using JaltaTra.BusinessLayer.Models;
+
+namespace JaltaTra.DataAccessLayer.DTO
+{
+    public class ProcedureCaseDownloadLogDTO : BaseDTO
+    {
+        public ProcedureCaseDownloadLog ProcedureCaseDownloadLog { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using JaltaTra.BusinessLayer.Models;
+
+namespace JaltaTra.DataAccessLayer.DTO
+{
+    public class ProceduresDTO : LaravelPaginatedBaseDTO<List<Procedure>>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace JaltaTra.DataAccessLayer.DTO
+{
+    public class VersionDTO : BaseDTO
+    {
+    }
+}

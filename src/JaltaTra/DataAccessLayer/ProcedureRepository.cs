@@ -1,0 +1,25 @@
+using System.Threading.Tasks;
+using JaltaTra.DataAccessLayer.DTO;
+using TeldeVik.Helpers;
+using TeldeVik.RestClient;
+
+namespace JaltaTra.DataAccessLayer
+{
+    public class ProcedureRepository : SingletonObject<ProcedureRepository>
+    {
+        public async Task<ProceduresDTO> GetProcedures(int specialtyId, string keyword)
+        { 
+            string queryString = "";
+            if (specialtyId != 0)
+            {
+                queryString = "?specialty_id=" + specialtyId.ToString();
+            }
+            if (!string.IsNullOrEmpty(keyword))
+            {
+                queryString = "?keyword=" + keyword;
+            }
+            var procedures = await SingletonObject<JalviZaRestClient>.Instance.Get<ProceduresDTO>(JalviZaConstants.RestProceduresPath + queryString);
+            return procedures.Data;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TeldeVik.MvcGui
+{
+	public class FsUIStringTableViewController : FsUIGenericTableViewController<string>
+	{
+	}
+}

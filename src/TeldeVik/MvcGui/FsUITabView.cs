@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TeldeVik.MvcGui
+{
+	public class FsUITabView : FsUIView
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace TeldeVik.RestClient 
+{
+	public class ErrorData
+	{
+	    public string Error { get; set; }
+        public string Message { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace TeldeVik.RestClient 
+{
+	public class FsNetworkTestResponse
+	{
+		public bool IsConnected { set; get; }
+		public string ErrorMessage { set; get; }
+	}
+}
