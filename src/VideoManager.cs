@@ -8,9 +8,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
+
+namespace JalviZa;
 
 /// <summary>
 /// Class used to manage all MediaPlayers and UI Views
@@ -113,7 +114,7 @@ public class VideoManager : SingletonGameObject<VideoManager>
     /// <summary>
     /// Function to load a video step to the mediaplayer index
     /// </summary>
-    public async Task LoadStepVideo(int index, ProcedureStepVideo videoStep, bool loadFullsize = false)
+    public async Task LoadStepVideo(int index, ProcedureStepVideo videoStep, bool acquireMainPlayer = false)
     {
         MediaPlayer mp = mediaPlayers[index];
 

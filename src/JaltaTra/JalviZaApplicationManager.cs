@@ -1,4 +1,3 @@
-using TeldeVik.Extensions;
 using TeldeVik.Helpers;
 using System;
 using System.Collections.Generic;
@@ -11,9 +10,7 @@ using EllaBex.Auth;
 using EllaBex.Helpers;
 using EllaBex.SecureStorage;
 using EllaBex.Auth.BusinessLayer;
-using EllaBex.Storage.IO;
 using EllaBex.Storage;
-using BasicAuthentication;
 
 using JaltaTra.BusinessLayer.Models;
 using JaltaTra.DataAccessLayer;

@@ -6,7 +6,6 @@ using TeldeVik.Helpers;
 
 using JaltaTra.DataAccessLayer;
 using JaltaTra.BusinessLayer.Models;
-using JaltaTra.DataLayer.QueueInfo;
 
 namespace JaltaTra
 {

@@ -4,7 +4,6 @@ using EllaBex;
 using EllaBex.Helpers;
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace JaltaTra
 {

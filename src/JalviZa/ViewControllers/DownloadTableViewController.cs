@@ -9,7 +9,6 @@ namespace JalviZa.ViewControllers
     using TeldeVik.MvcGui;
     using TeldeVik.Helpers;
     using JaltaTra.BusinessLayer.Models;
-    using PGStorage;
     using EllaBex.AwaitHelpers;
 
     /// <summary>

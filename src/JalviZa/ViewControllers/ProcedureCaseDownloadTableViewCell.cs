@@ -2,6 +2,7 @@ namespace JalviZa.ViewControllers
 {
 	using UnityEngine;
 	using UnityEngine.UI;
+	using Image = UnityEngine.UI.Image;
 	using System;
 	using TMPro;
 	using JaltaTra;

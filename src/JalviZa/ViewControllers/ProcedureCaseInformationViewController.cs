@@ -1,17 +1,13 @@
 using JalviZa;
-using EllaBex.Extensions.FormatExtensions;
-using JaltaTra.BusinessLayer.Enums;
 using JaltaTra.BusinessLayer.Models;
-using EPOOutline;
-using FS_Helpers;
 using TeldeVik.Helpers;
 using TeldeVik.MvcGui;
-using EllaBex.UIHelpers;
 using System;
 using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Image = UnityEngine.UI.Image;
 
 namespace JalviZa.ViewControllers
 {

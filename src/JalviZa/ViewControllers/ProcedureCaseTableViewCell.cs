@@ -2,6 +2,7 @@ namespace JalviZa.ViewControllers
 {
 	using UnityEngine;
 	using UnityEngine.UI;
+	using Image = UnityEngine.UI.Image;
 	using System;
 	using System.Linq;
 	using System.Threading.Tasks;
@@ -10,7 +11,6 @@ namespace JalviZa.ViewControllers
 	using JaltaTra.BusinessLayer.Models;
 	using TeldeVik.Helpers;
 	using TeldeVik.MvcGui;
-	using PGStorage;
 
 	/// <summary>
 	/// List cell for one procedure case. It shows details, the difficulty colour and the sponsor

@@ -6,8 +6,6 @@ using JaltaTra.BusinessLayer.Models;
 using TeldeVik.Helpers;
 using TeldeVik.MvcGui;
 using EllaBex.AwaitHelpers;
-using PGStorage.Nedap.Mobile.Storage.Application;
-using PGStorage.Nedap.Mobile.Storage.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

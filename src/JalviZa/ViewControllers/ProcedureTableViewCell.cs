@@ -6,11 +6,7 @@ namespace JalviZa.ViewControllers
 	using JaltaTra.BusinessLayer.Models;
 	using TeldeVik.Helpers;
 	using TeldeVik.MvcGui;
-	using Doozy.Engine.UI;
 	using JaltaTra;
-	using TriLibCore;
-	using TeldeVik.Interfaces;
-	using TriLibCore.Extensions;
 
 	/// <summary>
 	/// Cell for one procedure. It writes the name and description after base.UpdateCell has run.

@@ -9,8 +9,6 @@ using TeldeVik.Helpers;
 using TeldeVik.MvcGui;
 using EllaBex;
 using EllaBex.AwaitHelpers;
-using PGStorage.Nedap.Mobile.Storage.Application;
-using PGStorage.Nedap.Mobile.Storage.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -166,7 +164,7 @@ namespace JalviZa.ViewControllers
             var items = await GetLocalProcedures(txtKeyword.text);
             await CoroutineAwaiter.WaitForMainThread(null);
             datasource.SetDataSource(items);
-            await tableView.CreateList();
+            tableView.CreateList();
         }
 
         private async Task ShowRemoteProcedures()
@@ -175,7 +173,7 @@ namespace JalviZa.ViewControllers
             datasource.SetDataSource(items);
             await CoroutineAwaiter.WaitForMainThread(null);
             if (tableView.isActiveAndEnabled)
-                await tableView.CreateList();
+                tableView.CreateList();
 
         }
     }

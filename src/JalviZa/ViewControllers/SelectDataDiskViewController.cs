@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using JaltaTra;
-using JaltaTra.BusinessLayer.Managers;
 using JaltaTra.BusinessLayer.Models;
 using TeldeVik.Helpers;
 using TeldeVik.MvcGui;

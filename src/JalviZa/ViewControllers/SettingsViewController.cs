@@ -9,7 +9,6 @@ using UnityEngine.UI;
 
 using TeldeVik.MvcGui;
 using TeldeVik.Helpers;
-using TeldeVik.HelperPackages.FullScreenModeGestures;
 
 using JaltaTra;
 using JaltaTra.BusinessLayer.Models;
@@ -21,8 +20,6 @@ using UnityEngine.Video;
 using EllaBex.Auth;
 using JaltaTra.DataAccessLayer.DTO;
 using JaltaTra.DataAccessLayer;
-using TeldeVik.DataAccessLayer;
-using EllaBex.Extensions;
 using JaltaTra.DataLayer;
 
 namespace JalviZa.ViewControllers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using TeldeVik.Helpers;
-using TeldeVik.MvcSettings;
 using UnityEngine;
 using UnityEngine.UI;
 

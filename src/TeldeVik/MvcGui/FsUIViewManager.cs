@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TeldeVik.Helpers;
-using TeldeVik.MvcSettings;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 

@@ -25,12 +25,12 @@ namespace TeldeVik.MvcGui
 
 		public bool HasTransitionInTweeners()
 		{
-			return (Math.Abs(GetTransitionInDuration()) > float.Epsilon);
+			return (System.Math.Abs(GetTransitionInDuration()) > float.Epsilon);
 		}
 
 		public bool HasTransitionOutTweeners()
 		{
-			return (Math.Abs(GetTransitionOutDuration()) > float.Epsilon);
+			return (System.Math.Abs(GetTransitionOutDuration()) > float.Epsilon);
 		}
 
 		public virtual float GetTransitionInDuration()

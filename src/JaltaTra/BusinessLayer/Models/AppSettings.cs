@@ -1,7 +1,6 @@
 using System.IO;
 using TeldeVik.Helpers;
 using Newtonsoft.Json;
-using EllaBex.Data.Serialization;
 using UnityEngine;
 
 namespace JaltaTra.BusinessLayer.Models

@@ -1,4 +1,3 @@
-using EllaBex.ORMBuilder;
 using SQLiteNetExtensions.Attributes;
 
 namespace JaltaTra.BusinessLayer.Models

@@ -1,4 +1,3 @@
-using EllaBex.ORMBuilder;
 using SQLiteNetExtensions.Attributes;
 using Newtonsoft.Json;
 

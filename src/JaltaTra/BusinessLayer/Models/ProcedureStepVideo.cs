@@ -1,7 +1,6 @@
 using System;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using EllaBex.ORMBuilder;
 using Newtonsoft.Json;
 
 namespace JaltaTra.BusinessLayer.Models

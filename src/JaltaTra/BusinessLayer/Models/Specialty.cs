@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SQLite;
 using SQLiteNetExtensions;
 using SQLiteNetExtensions.Attributes;
-using EllaBex.ORMBuilder;
 
 namespace JaltaTra.BusinessLayer.Models
 {

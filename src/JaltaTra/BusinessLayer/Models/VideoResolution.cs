@@ -1,5 +1,4 @@
 using SQLite;
-using EllaBex.ORMBuilder;
 using Newtonsoft.Json;
 
 namespace JaltaTra.BusinessLayer.Models

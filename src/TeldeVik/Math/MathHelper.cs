@@ -1,0 +1,28 @@
+using System;
+
+namespace TeldeVik.Math
+{
+	public static class MathHelper
+	{
+		public static bool IsNumericType(Type type)
+		{
+			switch (Type.GetTypeCode(type))
+			{
+				case TypeCode.Byte:
+				case TypeCode.SByte:
+				case TypeCode.Int16:
+				case TypeCode.UInt16:
+				case TypeCode.Int32:
+				case TypeCode.UInt32:
+				case TypeCode.Int64:
+				case TypeCode.UInt64:
+				case TypeCode.Single:
+				case TypeCode.Double:
+				case TypeCode.Decimal:
+					return true;
+				default:
+					return false;
+			}
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace TeldeVik.RestClient
+{
+	public enum WebRequestMethod
+	{
+		GET,
+		POST,
+		PUT,
+		DELETE
+	}
+
+	public enum ParameterType
+	{
+		UrlSegment,
+		QueryString,
+		RequestBody
+	}
+}
