@@ -278,16 +278,17 @@ namespace UnityStandIn
         {
             StringBuilder text = new StringBuilder();
             text.Append("== ").Append(lastCommand).Append(" ==\n");
-            foreach (GameObject root in Roots()) Describe(root, 0, text);
+            GameObject selected = EventSystem.current?.currentSelectedGameObject;
+            foreach (GameObject root in Roots()) Describe(root, 0, selected, text);
             output.Write(text.Append('\n').ToString());
             output.Flush();
         }
 
-        static void Describe(GameObject go, int depth, StringBuilder text)
+        static void Describe(GameObject go, int depth, GameObject selected, StringBuilder text)
         {
             if (!go.activeInHierarchy) return;
-            text.Append(' ', depth * 2).Append(go.name).Append(' ').Append(Kind(go)).Append('\n');
-            foreach (Transform child in go.transform.children.ToList()) Describe(child.gameObject, depth + 1, text);
+            text.Append(' ', depth * 2).Append(go.name).Append(' ').Append(Kind(go)).Append(go == selected ? " selected\n" : "\n");
+            foreach (Transform child in go.transform.children.ToList()) Describe(child.gameObject, depth + 1, selected, text);
         }
 
         static string F(double v) => v.ToString("0.00", CultureInfo.InvariantCulture);
