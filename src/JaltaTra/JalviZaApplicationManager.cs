@@ -200,7 +200,7 @@ namespace JaltaTra
         public async Task<List<Procedure>> GetLocalProcedures(string keyword = "")
         {
             //case insensitive filter
-            keyword = "%" + keyword.ToLower() + "%";
+            keyword = keyword.ToLower();
 
             if (String.IsNullOrEmpty(keyword))
             {
@@ -250,7 +250,7 @@ namespace JaltaTra
         {
             try
             {
-                keyword = "%" + keyword.ToLower() + "%";
+                keyword = keyword.ToLower();
 
                 if (String.IsNullOrEmpty(keyword))
                 {

@@ -101,7 +101,8 @@ namespace UnityStandIn
 
         static void RunInitializeOnLoadMethods()
         {
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+            string engine = typeof(Engine).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == engine)))
             {
                 Type[] types;
                 try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
