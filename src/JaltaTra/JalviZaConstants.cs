@@ -1,3 +1,4 @@
+using System;
 using TeldeVik.Helpers;
 
 
@@ -10,9 +11,12 @@ namespace JaltaTra
         public static readonly string ClientSecret = "YOUR_CLIENT_SECRET";
         public static readonly int RefreshMinutes = 60;
 
-        public static readonly string RestOAuthTokenPath = "https://api.library-server.example/oauth/token";
-        public static readonly string RestApiRoot = "https://api.library-server.example/api/";
-        public static readonly string RestApiHost = "api.library-server.example";
+        // The server root comes from JALVIZA_API_ROOT, e.g. "http://127.0.0.1:5080/"
+        static readonly string ApiRoot = (Environment.GetEnvironmentVariable("JALVIZA_API_ROOT") ?? "https://api.library-server.example").TrimEnd('/') + "/";
+
+        public static readonly string RestOAuthTokenPath = ApiRoot + "oauth/token";
+        public static readonly string RestApiRoot = ApiRoot + "api/";
+        public static readonly string RestApiHost = new Uri(ApiRoot).Host;
 
         public static readonly string RestClientVersionHeaderKey = "clientversion";
         public static readonly string RestVersionPath = "version/check";

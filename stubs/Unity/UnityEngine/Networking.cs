@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -90,10 +91,10 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
+        /// <summary>The transfer starts on the next frame, as the engine's network update picks it up.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             operation = new UnityWebRequestAsyncOperation { webRequest = this };
-            work = Task.Run(Transfer);
             lock (running) running.Add(this);
             if (!serviceAdded)
             {
@@ -164,6 +165,7 @@ namespace UnityEngine.Networking
             List<UnityWebRequest> finished;
             lock (running)
             {
+                foreach (UnityWebRequest request in running.Where(r => r.work == null)) request.work = Task.Run(request.Transfer);
                 finished = running.FindAll(r => r.work.IsCompleted);
                 running.RemoveAll(r => r.work.IsCompleted);
             }
