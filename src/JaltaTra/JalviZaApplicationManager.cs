@@ -412,6 +412,7 @@ namespace JaltaTra
                 authErrorPopup.Show();
 
                 SingletonGameObject<FsUIViewManager>.Instance.GetViewController(JalviZaConstants.MainMenuViewController).Hide();
+                DeleteAuthAccount();
                 SingletonGameObject<FsUIViewManager>.Instance.GetViewController(JalviZaConstants.LoginViewController).Show();
             }
         }

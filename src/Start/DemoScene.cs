@@ -55,7 +55,6 @@ namespace JalviZa.Start
                 FsUIStringTableViewCell cell = go.AddComponent<FsUIStringTableViewCell>();
                 cell.selectable = go.AddComponent<FsUITableViewCellSelectable>();
                 cell.selectable.targetGraphic = go.AddComponent<Image>();
-                cell.selectable.graphicsToColor = new Graphic[0];
                 SceneBuilder.Child("Text", go.transform).AddComponent<Text>();
             });
 

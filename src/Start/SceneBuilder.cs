@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using TeldeVik.MvcGui;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -94,12 +95,14 @@ namespace JalviZa.Start
         }
 
         /// <summary>A view controller on a game object named id, with its main panel on the canvas.</summary>
-        public T Controller<T>(string id, bool showAtStart = false, Transform panelParent = null) where T : FsUIViewController
+        /// <param name="preset">Sets what the widgets of the field-driven fill should not be, before it runs.</param>
+        public T Controller<T>(string id, bool showAtStart = false, Action<T> preset = null) where T : FsUIViewController
         {
             T controller = Child(id, Root.transform).AddComponent<T>();
-            controller.mainPanel = Child(id, panelParent ?? Canvas).AddComponent<FsUIView>();
+            controller.mainPanel = Child(id, Canvas).AddComponent<FsUIView>();
             Stretch(controller.mainPanel.rectTransform);
             controller.showAtStart = showAtStart;
+            preset?.Invoke(controller);
             Fill(controller, controller.mainPanel.transform, 0);
             return controller;
         }
@@ -109,13 +112,13 @@ namespace JalviZa.Start
         /// component; fields named "...Prefab", view controllers and base view controller fields are
         /// left to the caller. The project's own components are filled the same way.
         /// </summary>
-        public static void Fill(Component owner, Transform parent, int depth)
+        public static void Fill(Component owner, Transform parent, int depth, params string[] leave)
         {
             foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
-                Type type = field.FieldType;
+                Type type = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
                 if (field.DeclaringType == typeof(FsUIViewController) || field.Name.EndsWith("Prefab") || IsSet(field.GetValue(owner))
-                    || typeof(FsUIViewController).IsAssignableFrom(type) || type.IsAbstract)
+                    || typeof(FsUIViewController).IsAssignableFrom(type) || type.IsAbstract || Array.IndexOf(leave, field.Name) >= 0)
                 {
                     continue;
                 }

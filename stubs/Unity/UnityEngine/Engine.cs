@@ -531,6 +531,21 @@ namespace UnityStandIn
             }
         }
 
+        /// <summary>As Unity's serializer leaves a new component: serialized arrays and lists empty, serializable classes made.</summary>
+        internal static void InitializeSerializedFields(object component)
+        {
+            for (Type t = component.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type type = field.FieldType;
+                    if (!IsSerialized(field) || field.GetValue(component) != null || typeof(Object).IsAssignableFrom(type) || type == typeof(string) || type.IsValueType) continue;
+                    if (type.IsArray) field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.GetConstructor(Type.EmptyTypes) != null) field.SetValue(component, Activator.CreateInstance(type));
+                }
+            }
+        }
+
         static bool IsSerialized(FieldInfo field)
         {
             if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || !(field.IsPublic || field.IsDefined(typeof(SerializeField)))) return false;

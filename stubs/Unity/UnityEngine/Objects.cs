@@ -126,6 +126,7 @@ namespace UnityEngine
                 constructing = previous;
             }
             component.name = name;
+            Cloner.InitializeSerializedFields(component);
             components.Add(component);
             if (activeInHierarchy && !Lifecycle.Suspended)
             {
