@@ -37,6 +37,9 @@ namespace JalviZa.Start
             {
                 cell.downloadDefaultColor = new Color(0.16f, 0.5f, 0.73f);
                 cell.downloadCompleteColor = new Color(0.15f, 0.76f, 0.23f);
+                // the download cell shows its progress and the delete button only
+                cell.btnDownload.gameObject.SetActive(false);
+                cell.btnPlay.gameObject.SetActive(false);
             });
             SettingsViewController settings = scene.Controller<SettingsViewController>("SettingsViewController");
             scene.Controller<SelectDataDiskViewController>(JalviZaConstants.SelectDataDiskViewController).tlgDataDiskPrefab = SceneBuilder.Prefab("DataDiskToggle", go =>
@@ -89,15 +92,15 @@ namespace JalviZa.Start
         }
 
         /// <summary>A table cell prefab: the cell, its selectable and its widgets.</summary>
-        static GameObject Cell<T>(string name, System.Action<T> preset = null) where T : FsUITableViewCell
+        static GameObject Cell<T>(string name, System.Action<T> finish = null) where T : FsUITableViewCell
         {
             return SceneBuilder.Prefab(name, go =>
             {
                 T cell = go.AddComponent<T>();
                 cell.selectable = go.AddComponent<FsUITableViewCellSelectable>();
                 cell.selectable.targetGraphic = go.AddComponent<Image>();
-                preset?.Invoke(cell);
                 SceneBuilder.Fill(cell, go.transform, 1, "selectable");
+                finish?.Invoke(cell);
             });
         }
 

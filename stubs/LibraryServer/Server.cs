@@ -37,6 +37,9 @@ namespace LibraryServer
 
         public string Root { get; }
 
+        /// <summary>A slow line: files are sent at this rate when it is above 0.</summary>
+        public int BytesPerSecond { get; set; }
+
         /// <summary>Clients that send a lower clientversion get clientVersionValid false.</summary>
         public string MinimumClientVersion { get; set; }
 
@@ -187,6 +190,17 @@ namespace LibraryServer
             }
         }
 
+        /// <summary>Whether the user has finished a download of this case.</summary>
+        public bool DownloadFinished(string email, int caseId)
+        {
+            lock (gate) return logs.Any(l => l.Email == email && l.CaseId == caseId && l.FinishedAt != null);
+        }
+
+        public int DownloadsLeftFor(string email, int caseId)
+        {
+            lock (gate) return DownloadsLeft(email, caseId);
+        }
+
         /// <summary>The user's unfinished download of this case with this token.</summary>
         DownloadLog FindLog(HttpContext c, int caseId, string token)
         {
@@ -303,7 +317,38 @@ namespace LibraryServer
         static bool HasVideo(JsonObject pc, int viewpoint, int resolution) =>
             pc["viewpoint_ids"].AsArray().Any(v => (int)v == viewpoint) && pc["video_resolution_ids"].AsArray().Any(r => (int)r == resolution);
 
-        /// <summary>The file's bytes, with its Content-Length.</summary>
-        IResult File(string name, string contentType) => Results.File(Path.Combine(media, name), contentType);
+        /// <summary>The file's bytes, with its Content-Length, at BytesPerSecond when that is set.</summary>
+        IResult File(string name, string contentType)
+        {
+            string path = Path.Combine(media, name);
+            return BytesPerSecond <= 0 ? Results.File(path, contentType) : new SlowFile(path, contentType, BytesPerSecond);
+        }
+
+        sealed class SlowFile : IResult
+        {
+            readonly string path, contentType;
+            readonly int bytesPerSecond;
+
+            public SlowFile(string path, string contentType, int bytesPerSecond)
+            {
+                this.path = path;
+                this.contentType = contentType;
+                this.bytesPerSecond = bytesPerSecond;
+            }
+
+            public async Task ExecuteAsync(HttpContext context)
+            {
+                byte[] bytes = await System.IO.File.ReadAllBytesAsync(path);
+                context.Response.ContentType = contentType;
+                context.Response.ContentLength = bytes.Length;
+                int chunk = Math.Max(1, bytesPerSecond / 10);
+                for (int offset = 0; offset < bytes.Length; offset += chunk)
+                {
+                    await context.Response.Body.WriteAsync(bytes.AsMemory(offset, Math.Min(chunk, bytes.Length - offset)), context.RequestAborted);
+                    await context.Response.Body.FlushAsync(context.RequestAborted);
+                    await Task.Delay(100, context.RequestAborted);
+                }
+            }
+        }
     }
 }

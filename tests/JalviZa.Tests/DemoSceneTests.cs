@@ -58,7 +58,7 @@ namespace JalviZa.Tests
             demo.Do("click btnPopViewController");
             string root = demo.WaitUntil(s => !s.Contains("NavigationDetailViewController"), "the detail to hide");
             Assert.Contains("btnPushViewController", root);
-            Assert.Contains("FsUIViewController ViewDidDisappear: NavigationDetailViewController", demo.Log);
+            demo.WaitForLog("FsUIViewController ViewDidDisappear: NavigationDetailViewController");
         }
 
         [Fact]
@@ -98,7 +98,7 @@ namespace JalviZa.Tests
             demo.Do("click btnNext");
             foreach (string handler in new[] { "PointerClicked", "PointerEntered", "PointerExited", "PointerDowned", "PointerUpped", "Scrolled", "DragBegan", "Dragged", "DragEnded" })
             {
-                Assert.Contains("HandleOn" + handler, demo.Log);
+                demo.WaitForLog("HandleOn" + handler);
             }
         }
 
@@ -142,9 +142,8 @@ namespace JalviZa.Tests
         public void AwaitTestCountsThenCatchesTheCancellation()
         {
             using AppRun demo = Demo();
-            demo.Do("wait 1.5");
-            Assert.Contains("testroutine test counter", demo.Log);
-            Assert.Contains("Caught exception!", demo.Log);
+            demo.WaitForLog("testroutine test counter");
+            demo.WaitForLog("Caught exception!");
         }
 
         [Fact]
@@ -155,8 +154,8 @@ namespace JalviZa.Tests
             string moving = demo.Do("screen");
             Assert.Matches(@"NavigationDetailViewController \[panel 1280x720 @\d+,0\]", moving);
             demo.WaitFor("NavigationDetailViewController [panel 1280x720]\n");
-            Assert.Contains("FsUIViewController ViewDidAppear: NavigationDetailViewController", demo.Log);
-            Assert.Contains("FsUIViewController ViewDidDisappear: NavigationRootViewController", demo.Log);
+            demo.WaitForLog("FsUIViewController ViewDidAppear: NavigationDetailViewController");
+            demo.WaitForLog("FsUIViewController ViewDidDisappear: NavigationRootViewController");
         }
     }
 }

@@ -17,7 +17,7 @@ namespace JalviZa.Tests
     [Collection("InProcess")]
     public class RestClientTests
     {
-        static async Task<PasswordGrantAuthenticator> SignIn(string email, string password)
+        public static async Task<PasswordGrantAuthenticator> SignInAs(string email, string password)
         {
             JalviZaRestClient.Instance.OAtuhTokenPath = JalviZaConstants.RestOAuthTokenPath;
             PasswordGrantAuthenticator signIn = new PasswordGrantAuthenticator(JalviZaConstants.ServiceId, JalviZaConstants.ClientId, JalviZaConstants.ClientSecret, JalviZaRestClient.Instance.Login);
@@ -28,7 +28,7 @@ namespace JalviZa.Tests
 
         static async Task SignedIn(JalviZaApplicationManager manager, string email = "anna.visser@example.org", string password = "anna-pass")
         {
-            PasswordGrantAuthAccount account = (PasswordGrantAuthAccount)(await SignIn(email, password)).Account;
+            PasswordGrantAuthAccount account = (PasswordGrantAuthAccount)(await SignInAs(email, password)).Account;
             manager.SetAccount(new JalviZaAuthAccount { AccessToken = account.AccessToken });
         }
 
@@ -38,9 +38,9 @@ namespace JalviZa.Tests
             using var server = TestServer.ForThisProcess();
             InProcess.Run(async manager =>
             {
-                PasswordGrantAuthenticator right = await SignIn("anna.visser@example.org", "anna-pass");
+                PasswordGrantAuthenticator right = await SignInAs("anna.visser@example.org", "anna-pass");
                 Assert.True(((PasswordGrantAuthAccount)right.Account).IsAccessTokenValid(JalviZaConstants.RefreshMinutes));
-                PasswordGrantAuthenticator wrong = await SignIn("anna.visser@example.org", "nope");
+                PasswordGrantAuthenticator wrong = await SignInAs("anna.visser@example.org", "nope");
                 Assert.Null(wrong.Account);
                 Assert.Equal("The user credentials were incorrect.", wrong.ErrorMessage);
             });

@@ -93,9 +93,13 @@ namespace UnityStandIn
             task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Loads the scene, then runs frames for the device until the application quits.</summary>
+        /// <summary>
+        /// Loads the scene, then runs frames for the device until the application quits. What the
+        /// scripts write to the console goes to stderr, the player's log, beside Debug.Log.
+        /// </summary>
         public static void Run(Action loadScene, ConsoleDevice device)
         {
+            Console.SetOut(Console.Error);
             RunLoop(loadScene, () => false, device);
         }
 
