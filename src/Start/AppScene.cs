@@ -81,6 +81,14 @@ namespace JalviZa.Start
                 caseView.mainVideoView2d.zoomEnabled = main360.zoomEnabled = true;
                 caseView.videoView2dPrefab = SceneBuilder.Prefab("VideoView2d", go => VideoView2d(null, go.transform)).transform;
                 caseView.videoView360Prefab = SceneBuilder.Prefab("VideoView360", go => VideoView360(null, go.transform)).transform;
+                caseView.sidePanel = (RectTransform)SceneBuilder.Child("sidePanel", caseView.mainPanel.transform).transform;
+                caseView.stepsContainerView = (FsUIContainerView)SceneBuilder.Widget("stepsContainerView", typeof(FsUIContainerView), caseView.sidePanel, 0);
+                caseView.stepsContainerView.viewControllerPrefab = steps;
+                caseView.infoContainerView = (FsUIContainerView)SceneBuilder.Widget("infoContainerView", typeof(FsUIContainerView), caseView.sidePanel, 0);
+                caseView.infoContainerView.viewControllerPrefab = information;
+                caseView.sliderTime = (Slider)SceneBuilder.Widget("sliderTime", typeof(Slider), caseView.mainPanel.transform, 0);
+                caseView.sliderTime.gameObject.AddComponent<FsUIPointerDownHandler>();
+                caseView.sliderTime.gameObject.AddComponent<FsUIPointerUpHandler>();
             });
 
             scene.Activate();

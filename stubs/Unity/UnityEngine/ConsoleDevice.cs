@@ -301,6 +301,13 @@ namespace UnityStandIn
             return p == Vector2.zero ? size : size + " @" + Math.Round(p.x) + "," + Math.Round(p.y);
         }
 
+        /// <summary>The size a LayoutElement asks for: with no layout pass, it is shown beside the rect.</summary>
+        static string Preferred(GameObject go)
+        {
+            LayoutElement layout = go.GetComponent<LayoutElement>();
+            return layout == null || layout.preferredWidth < 0 ? "" : " preferred " + Math.Round(layout.preferredWidth) + "x" + Math.Round(layout.preferredHeight);
+        }
+
         static string Player(MediaPlayer player)
         {
             if (player == null) return "no player";
@@ -311,7 +318,7 @@ namespace UnityStandIn
         static string Kind(GameObject go)
         {
             string disabled = go.GetComponent<Selectable>() is Selectable s && !s.IsInteractable() ? " disabled" : "";
-            if (go.GetComponent<Button>() != null) return "[button" + disabled + "]";
+            if (go.GetComponent<Button>() is Button button) return "[button" + disabled + (button.image?.sprite != null ? " " + button.image.sprite.name : "") + Preferred(go) + "]";
             if (go.GetComponent<Toggle>() is Toggle toggle) return "[toggle " + (toggle.isOn ? "on" : "off") + disabled + "]";
             if (go.GetComponent<Slider>() is Slider slider) return "[slider " + F(slider.value) + disabled + "]";
             if (go.GetComponent<TMP_InputField>() is TMP_InputField tmpInput) return "[input" + disabled + "] " + tmpInput.text;
