@@ -62,6 +62,9 @@ namespace JalviZa.Tests
             screens.CompleteAdding();
         }
 
+        /// <summary>Runs a command that asks for a line (the folder browser), answers it, and returns the screen.</summary>
+        public string Answer(string command, string answer) => Do(command + "\n" + answer);
+
         /// <summary>Runs one command and returns the screen printed after it.</summary>
         public string Do(string command)
         {

@@ -60,14 +60,20 @@ namespace JalviZa.Tests
         public void Dispose() => Server.Dispose();
     }
 
-    public class CaseViewTests : IClassFixture<DownloadedCase>
+    [CollectionDefinition("Downloaded")]
+    public class DownloadedCollection : ICollectionFixture<DownloadedCase>
+    {
+    }
+
+    [Collection("Downloaded")]
+    public class CaseViewTests
     {
         readonly DownloadedCase downloaded;
 
         public CaseViewTests(DownloadedCase downloaded) => this.downloaded = downloaded;
 
         /// <summary>Opens the downloaded case from its cases screen and waits for its players to play.</summary>
-        static string Open(AppRun app)
+        public static string Open(AppRun app)
         {
             app.Do("click ProcedureCell(Clone)#1");
             app.WaitFor("lblProcedureCaseName [label] Revision");

@@ -161,6 +161,12 @@ namespace JalviZa.ViewControllers
             JalviZaApplicationManager.Instance.appSettings.Fullscreen = fullscreen;
             JalviZaApplicationManager.Instance.SaveSettings();
             JalviZaApplicationManager.Instance.ApplySettings();
+
+            if (dataPathChanged)
+            {
+                dataPathChanged = false;
+                MoveDataFolder();
+            }
         }
 
         private void HandleButtonSelectDataPathClick()

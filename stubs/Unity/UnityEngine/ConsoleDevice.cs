@@ -324,7 +324,7 @@ namespace UnityStandIn
             if (go.GetComponent<TMP_InputField>() is TMP_InputField tmpInput) return "[input" + disabled + "] " + tmpInput.text;
             if (go.GetComponent<InputField>() is InputField input) return "[input" + disabled + "] " + input.text;
             if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown)
-                return "[dropdown" + disabled + "] " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : "");
+                return "[dropdown" + disabled + "] " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : "") + " {" + string.Join(", ", dropdown.options.Select(o => o.text)) + "}";
             if (go.GetComponent<ScrollRect>() is ScrollRect scroll) return "[scroll " + F(scroll.horizontalNormalizedPosition) + "," + F(scroll.verticalNormalizedPosition) + "]";
             if (go.GetComponent<DisplayUGUI>() is DisplayUGUI display)
                 return "[video " + Size(go) + " " + Player(display.CurrentMediaPlayer) + (display.uvRect.width != 1 ? " uv " + F(display.uvRect.width) : "") + "]";
