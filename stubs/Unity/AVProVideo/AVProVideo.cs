@@ -10,12 +10,12 @@ using UnityStandIn;
 
 namespace RenderHeads.Media.AVProVideo
 {
-    public enum ErrorCode { None = 0, LoadFailed = 100, DecodeFailed = 200 }
+    public enum ErrorCode { None = 0, LoadFailed = 100 }
 
     [Serializable]
     public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
     {
-        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error, SubtitleChange, Stalled, Unstalled, ResolutionChanged, StartedSeeking, FinishedSeeking }
+        public enum EventType { ReadyToPlay, FirstFrameReady, Error, FinishedSeeking }
     }
 
     public interface IMediaControl
@@ -36,7 +36,7 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaPlayer : MonoBehaviour, IMediaControl, IMediaInfo
     {
-        public enum FileLocation { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPersistentDataFolder }
+        public enum FileLocation { AbsolutePathOrURL }
 
         readonly PlayClock clock = new PlayClock();
         readonly Queue<(MediaPlayerEvent.EventType, ErrorCode)> pending = new Queue<(MediaPlayerEvent.EventType, ErrorCode)>();
@@ -64,7 +64,6 @@ namespace RenderHeads.Media.AVProVideo
             clock.DurationMs = duration.Value;
             clock.Seek(0);
             VideoOpened = true;
-            pending.Enqueue((MediaPlayerEvent.EventType.MetaDataReady, ErrorCode.None));
             pending.Enqueue((MediaPlayerEvent.EventType.ReadyToPlay, ErrorCode.None));
             pending.Enqueue((MediaPlayerEvent.EventType.FirstFrameReady, ErrorCode.None));
             if (autoPlay) Play();

@@ -9,7 +9,7 @@ using UnityStandIn;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad }
+    public enum Ease { Linear, OutQuad }
 
     public abstract class Tween
     {
@@ -66,16 +66,7 @@ namespace DG.Tweening
             return p >= 1;
         }
 
-        float Eased(float p) => ease switch
-        {
-            Ease.InSine => 1 - (float)Math.Cos(p * Math.PI / 2),
-            Ease.OutSine => (float)Math.Sin(p * Math.PI / 2),
-            Ease.InOutSine => -((float)Math.Cos(Math.PI * p) - 1) / 2,
-            Ease.InQuad => p * p,
-            Ease.OutQuad => 1 - (1 - p) * (1 - p),
-            Ease.InOutQuad => p < 0.5f ? 2 * p * p : 1 - (float)Math.Pow(-2 * p + 2, 2) / 2,
-            _ => p,
-        };
+        float Eased(float p) => ease == Ease.OutQuad ? 1 - (1 - p) * (1 - p) : p;
 
         internal abstract void Apply(float p);
     }

@@ -51,7 +51,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1 }
+    public enum RenderTextureFormat { ARGB32 }
 
     public class RenderTexture : Texture
     {
@@ -61,16 +61,15 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public bool IsCreated() { return created; }
-        bool created;
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
+        /// <summary>Nothing is rendered, so there is nothing to allocate or free.</summary>
+        public bool Create() => true;
+
+        public void Release() { }
     }
 
     public class Camera : Behaviour
     {
         public RenderTexture targetTexture;
-        public float fieldOfView = 60f;
         public float aspect = 16f / 9f;
         public int cullingMask = -1;
     }

@@ -190,9 +190,7 @@ namespace UnityEngine
             request.SendWebRequest();
         }
 
-        public bool isDone => request.isDone;
         public string text => request.downloadHandler.text;
-        public string error => request.error;
         public override bool keepWaiting => !request.isDone;
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
-        public int GetInstanceID() => id;
-
         public override string ToString() => name;
 
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
@@ -36,8 +34,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, false);
-
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj, false);
 
         public static void DestroyImmediate(Object obj) => Engine.Destroy(obj, true);
 
@@ -68,22 +64,9 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                if (!typeof(Transform).IsAssignableFrom(type))
-                {
-                    AddComponent(type);
-                }
-            }
-        }
-
         public Transform transform => (Transform)components[0];
 
         public int layer { get; set; }
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => active;
 
@@ -213,9 +196,6 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
 
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -226,9 +206,7 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 localPosition { get; set; }
         public Vector3 eulerAngles { get; set; }
-        public Vector3 localEulerAngles { get => eulerAngles; set => eulerAngles = value; }
         public Quaternion localRotation { get => Quaternion.Euler(eulerAngles); set => eulerAngles = value.eulerAngles; }
-        public Quaternion rotation { get => localRotation; set => localRotation = value; }
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
 
@@ -259,14 +237,6 @@ namespace UnityEngine
             parentTransform.children.Add(this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(0, this);
-        }
-
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
     }
 
     /// <summary>A rect follows its anchors, its sizeDelta and its parent's rect; a canvas is the size of the Screen.</summary>
@@ -363,7 +333,7 @@ namespace UnityEngine
 
     public class PropertyAttribute : Attribute { }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+    public enum RuntimeInitializeLoadType { BeforeSceneLoad }
 
     /// <summary>The engine calls such static methods when it starts, before the scene loads.</summary>
     [AttributeUsage(AttributeTargets.Method)]

@@ -11,7 +11,7 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -37,13 +37,12 @@ namespace UnityEngine
         public static void Quit() => Engine.RequestQuit();
     }
 
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
+    public enum ScreenOrientation { LandscapeLeft }
 
     public struct Resolution
     {
         public int width, height;
         public int refreshRate;
-        public override string ToString() => width + " x " + height;
     }
 
     /// <summary>A plain display: a short fixed list of modes; SetResolution changes the window.</summary>
@@ -60,7 +59,7 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static bool fullScreen { get; set; }
         public static float dpi => 96f;
-        public static ScreenOrientation orientation => ScreenOrientation.Landscape;
+        public static ScreenOrientation orientation => ScreenOrientation.LandscapeLeft;
         public static Resolution[] resolutions => modes.ToArray();
         public static Resolution currentResolution => modes[modes.Length - 1];
 
@@ -80,10 +79,9 @@ namespace UnityEngine
         public static float deltaTime => Engine.DeltaTime;
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => Engine.RealTime;
-        public static int frameCount => Engine.FrameCount;
     }
 
-    public enum KeyCode { None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Tab = 9, Escape = 27 }
 
     /// <summary>A key is down for the one frame after the device's key command.</summary>
     public static class Input

@@ -15,7 +15,6 @@ namespace UnityEngine
         [SerializeField] float groupAlpha = 1f;
         public float alpha { get => groupAlpha; set => groupAlpha = Mathf.Clamp(value, 0, 1); }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -75,7 +74,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
@@ -271,10 +270,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        public float value;
-    }
+    public class Scrollbar : Selectable { }
 
     public class InputField : Selectable
     {
@@ -346,7 +342,7 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
+        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1;
     }
 
     /// <summary>No layout pass runs: nothing is drawn.</summary>

@@ -121,7 +121,7 @@ namespace UnityEngine.Video
             }
         }
 
-        public bool isPrepared { get; private set; }
+        bool isPrepared;
         public bool isPlaying => clock.Playing;
         public double time => clock.Now / 1000.0;
         public double length => clock.DurationMs / 1000.0;

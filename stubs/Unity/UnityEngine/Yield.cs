@@ -70,13 +70,11 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public virtual float progress { get; internal set; }
-        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             isDone = true;
             progress = 1f;
-            completed?.Invoke(this);
         }
     }
 }

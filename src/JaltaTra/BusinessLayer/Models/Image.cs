@@ -1,4 +1,3 @@
-using System;
 using SQLite;
 using Newtonsoft.Json;
 using TeldeVik.Helpers;
@@ -38,7 +37,7 @@ namespace JaltaTra.BusinessLayer.Models
                 {
                     return "";
                 }
-                return System.IO.Path.Combine(JaltaTra.JalviZaDownloadHelper.GetDataRootFolder(), FileRelativePath);
+                return System.IO.Path.Combine(JalviZaDownloadHelper.GetDataRootFolder(), FileRelativePath);
             }
         }
 
@@ -54,7 +53,7 @@ namespace JaltaTra.BusinessLayer.Models
 
         public bool HasDownloadedFile()
         {
-            return JaltaTra.JalviZaDownloadHelper.HasDownloadedFile(FileRelativePath, FileAbsolutePath, FileSize);
+            return JalviZaDownloadHelper.HasDownloadedFile(FileRelativePath, FileAbsolutePath, FileSize);
         }
 
         public Sprite GetSprite()
