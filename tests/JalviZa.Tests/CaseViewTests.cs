@@ -103,14 +103,14 @@ namespace JalviZa.Tests
             Assert.Contains(downloaded.VideoFile(21, 2, 1), AppRun.Line(playing, "displayUGUI", 2));
             Assert.Contains(downloaded.VideoFile(21, 3, 1), AppRun.Line(playing, "rawImageTarget"));
             Assert.Equal(new[] { "lblViewpoint [label] Surgeon", "lblViewpoint [label] Surgeon", "lblViewpoint [label] Room 360" }, new[] { 1, 2, 3 }.Select(n => AppRun.Line(playing, "lblViewpoint", n)));
-            Assert.Contains("lblTotalTime [label] 00:06", playing);
+            Assert.Contains("lblTotalTime [label] 00:12", playing);
             Assert.Contains("MainMenuViewController [panel 60x720]", app.WaitFor("MainMenuViewController [panel 60x720]"));
 
             string later = app.Do("wait 1.5");
             Assert.True(Time(later, "displayUGUI") > Time(playing, "displayUGUI") + 1);
             Assert.InRange(Time(later, "rawImageTarget") - Time(later, "displayUGUI"), -0.1, 0.1);
             Assert.NotEqual(AppRun.Line(playing, "sliderTime"), AppRun.Line(later, "sliderTime"));
-            Assert.Matches(@"lblCurrentTime \[label\] 00:0[1-6]", later);
+            Assert.Matches(@"lblCurrentTime \[label\] 00:0[1-9]", later);
 
             app.Do("click btnBack");
             app.WaitFor("MainMenuViewController [panel 300x720]");
@@ -160,10 +160,10 @@ namespace JalviZa.Tests
             using AppRun app = downloaded.Start();
             Open(app);
             string scrubbed = app.Do("slide sliderTime 0.75");
-            Assert.InRange(Time(scrubbed, "displayUGUI"), 4.4, 4.6);
+            Assert.InRange(Time(scrubbed, "displayUGUI"), 8.9, 9.1);
             Assert.Contains("s paused", scrubbed);
             string synced = app.WaitUntil(s => Regex.Matches(s, "s playing").Count == 3, "every player to play on");
-            Assert.InRange(Time(synced, "displayUGUI", 2), 4.4, 5.5);
+            Assert.InRange(Time(synced, "displayUGUI", 2), 8.9, 10.5);
             Assert.InRange(Time(synced, "rawImageTarget") - Time(synced, "displayUGUI"), -0.1, 0.1);
         }
 
@@ -208,7 +208,7 @@ namespace JalviZa.Tests
             using AppRun app = downloaded.Start();
             Open(app);
             app.Do("click StepCell(Clone)#2");
-            string second = app.WaitUntil(s => s.Contains("lblTitle [label] Extraction") && Regex.Matches(s, "/4.00s playing").Count == 3, "step 2 to play");
+            string second = app.WaitUntil(s => s.Contains("lblTitle [label] Extraction") && Regex.Matches(s, "/8.00s playing").Count == 3, "step 2 to play");
             Assert.Contains(downloaded.VideoFile(22, 2, 2), AppRun.Line(second, "displayUGUI"));
             Assert.Contains("camera 5.00,180.00", AppRun.Line(second, "rawImageTarget"));
             Assert.Contains("imgStep [button 202_step-4.png", second);

@@ -117,7 +117,7 @@ namespace JalviZa.Tests
         {
             using AppRun demo = Demo();
             string first = AppRun.Line(demo.Do("screen"), "videoPlayer");
-            Assert.Matches(@"\[video demo\.mp4 [0-9.]+/5\.00s playing\]", first);
+            Assert.Matches(@"\[video demo\.mp4 [0-9.]+/20\.00s playing\]", first);
             Assert.NotEqual(first, AppRun.Line(demo.Do("wait 0.5"), "videoPlayer"));
         }
 

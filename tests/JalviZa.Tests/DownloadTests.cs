@@ -10,7 +10,7 @@ namespace JalviZa.Tests
     /// <summary>Downloading, resuming and deleting cases in the app against the server replacement.</summary>
     public class DownloadTests
     {
-        const int FullClip = 3553;
+        static readonly long[] WholeClips = Directory.GetFiles(Path.Combine(TestServer.DataFolder, "media"), "*.mp4").Select(f => new FileInfo(f).Length).ToArray();
 
         /// <summary>Signs in, opens the first procedure's cases online and downloads its first case.</summary>
         public static void StartDownload(AppRun app)
@@ -69,7 +69,7 @@ namespace JalviZa.Tests
             app.WaitUntil(s => s.Contains("Downloading video 1/8") && !s.Contains("sliderCurrentDownload [slider 0.00]") && !s.Contains("sliderCurrentDownload [slider 1.00]"), "the first video half-way", 60);
             app.Do("quit");
             Assert.True(app.HasExited);
-            string halfWritten = Files(app, "videos", "*.mp4").Single(f => new FileInfo(f).Length < FullClip);
+            string halfWritten = Files(app, "videos", "*.mp4").Single(f => !WholeClips.Contains(new FileInfo(f).Length));
             app.Dispose();
 
             server.BytesPerSecond = 0;
