@@ -95,7 +95,7 @@ namespace JalviZa.Start
         }
 
         /// <summary>A view controller on a game object named id, with its main panel on the canvas.</summary>
-        /// <param name="preset">Sets what the widgets of the field-driven fill should not be, before it runs.</param>
+        /// <param name="preset">Sets, before the field-driven fill runs, the fields it should leave alone.</param>
         public T Controller<T>(string id, bool showAtStart = false, Action<T> preset = null) where T : FsUIViewController
         {
             T controller = Child(id, Root.transform).AddComponent<T>();
@@ -143,7 +143,7 @@ namespace JalviZa.Start
             }
         }
 
-        static bool IsSet(object value) => value is Object obj ? obj != null : value != null && !(value is ValueType) && !(value is string);
+        static bool IsSet(object value) => value is Object obj ? obj != null : value != null;
 
         /// <summary>A child holding a component of this type, with what the widget needs to work.</summary>
         public static Component Widget(string name, Type type, Transform parent, int depth)

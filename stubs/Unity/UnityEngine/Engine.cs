@@ -32,13 +32,10 @@ namespace UnityStandIn
         internal static float ScaledTime { get; private set; }
         internal static float DeltaTime { get; private set; }
 
-        /// <summary>The main thread's context, where continuations that await on it come back.</summary>
-        public static SynchronizationContext MainContext => context;
-
-        public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == MainThreadId;
+        static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == MainThreadId;
 
         /// <summary>Frames per second the loop aims at.</summary>
-        public static int FrameRate { get; set; } = 60;
+        const int FrameRate = 60;
 
         internal static void Register(GameObject go)
         {
@@ -49,11 +46,6 @@ namespace UnityStandIn
         internal static IEnumerable<GameObject> SceneObjects()
         {
             lock (gameObjects) return gameObjects.Where(go => go.activeInHierarchy).ToList();
-        }
-
-        internal static List<GameObject> AllObjects()
-        {
-            lock (gameObjects) return gameObjects.ToList();
         }
 
         /// <summary>Called once a frame on the main thread, for engine parts that poll (requests, players, tweens).</summary>
@@ -173,7 +165,7 @@ namespace UnityStandIn
         }
 
         /// <summary>Sends a message method (found by name, private ones too) to every active component.</summary>
-        public static void Broadcast(string message, params object[] args)
+        internal static void Broadcast(string message, params object[] args)
         {
             foreach (GameObject go in SceneObjects())
                 foreach (Component c in go.components.ToList()) Lifecycle.Call(c, message, args);
@@ -215,10 +207,6 @@ namespace UnityStandIn
                 foreach (GameObject go in DepthFirst(child.gameObject)) yield return go;
         }
 
-        internal static string PathOf(GameObject go)
-        {
-            return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-        }
     }
 
     /// <summary>Message methods: Awake, OnEnable, Start, Update, OnDisable, OnDestroy and the rest, found by name.</summary>
@@ -251,8 +239,6 @@ namespace UnityStandIn
                 return found;
             }
         }
-
-        internal static bool Has(Component c, string name) => Find(c.GetType(), name) != null;
 
         internal static void Call(Component c, string name, params object[] args)
         {
