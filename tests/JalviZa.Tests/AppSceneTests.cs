@@ -25,6 +25,14 @@ namespace JalviZa.Tests
             return app.WaitFor("lblProcedureName [label] Cholecystectomy");
         }
 
+        /// <summary>Lists the server's procedures and opens the first one's (Hip replacement) cases.</summary>
+        public static string OpenHipCasesOnline(AppRun app)
+        {
+            Online(app);
+            app.Do("click ProcedureCell(Clone)#1");
+            return app.WaitUntil(s => s.Contains("lblProcedureCaseName [label] Posterior approach") && s.Contains("lblProcedureCaseName [label] Revision"), "the cases of Hip replacement");
+        }
+
         [Fact]
         public void SigningInOpensTheMainMenuAndAWrongPasswordIsTold()
         {
@@ -141,9 +149,7 @@ namespace JalviZa.Tests
             using var server = TestServer.ForAnApp();
             using AppRun app = new AppRun(apiRoot: server.Root);
             SignIn(app);
-            Online(app);
-            app.Do("click ProcedureCell(Clone)#1");
-            string cases = app.WaitFor("lblProcedureCaseName [label] Revision");
+            string cases = OpenHipCasesOnline(app);
             Assert.Contains("lblCaseTitle [label] Hip replacement Cases", cases);
             Assert.Contains("lblPatientInfo [label] Female - 67yo", cases);
             Assert.Contains("lblPathology [label] Aseptic loosening", cases);

@@ -20,10 +20,7 @@ namespace JalviZa.Tests
         {
             using AppRun app = new AppRun(apiRoot: Server.Root);
             AppSceneTests.SignIn(app, Ben, "ben-pass");
-            app.Do("toggle tglOnlineMode");
-            app.WaitFor("lblProcedureName [label] Hip replacement");
-            app.Do("click ProcedureCell(Clone)#1");
-            app.WaitFor("lblProcedureCaseName [label] Revision");
+            AppSceneTests.OpenHipCasesOnline(app);
             app.Do("click btnDownload#2");
             app.Do("click PopupButton(Clone)#1");
             app.WaitUntil(s => !s.Contains("Popup(Clone)"), "the download popup to close");

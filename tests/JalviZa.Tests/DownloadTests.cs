@@ -16,10 +16,7 @@ namespace JalviZa.Tests
         public static void StartDownload(AppRun app)
         {
             AppSceneTests.SignIn(app);
-            app.Do("toggle tglOnlineMode");
-            app.WaitFor("lblProcedureName [label] Hip replacement");
-            app.Do("click ProcedureCell(Clone)#1");
-            app.WaitFor("lblProcedureCaseName [label] Posterior approach");
+            AppSceneTests.OpenHipCasesOnline(app);
             string asked = app.Do("click btnDownload#1");
             Assert.Contains("lblWindowTitle [label] Download case", asked);
             Assert.Contains("This will use 1 download from your remaining 3 downloads.", asked);
