@@ -74,13 +74,14 @@ namespace JalviZa.Start
             scene.Controller<ProcedureCaseViewController>("ProcedureCaseViewController", false, caseView =>
             {
                 caseView.mainVideoPanel = SceneBuilder.Stretch((RectTransform)SceneBuilder.Child("mainVideoPanel", caseView.mainPanel.transform).transform);
-                caseView.mainVideoView2d = VideoView2d("mainVideoView2d", caseView.mainVideoPanel);
-                Video360View main360 = VideoView360("mainVideoView360", caseView.mainVideoPanel);
+                caseView.mainVideoView2d = (VideoView)SceneBuilder.Widget("mainVideoView2d", typeof(VideoView), caseView.mainVideoPanel, 0);
+                Video360View main360 = VideoView360(SceneBuilder.Child("mainVideoView360", caseView.mainVideoPanel));
+                SceneBuilder.Stretch(main360.rectTransform);
                 caseView.mainVideoView360 = main360;
                 caseView.mainVideoView360RawImage = main360.rawImageTarget;
                 caseView.mainVideoView2d.zoomEnabled = main360.zoomEnabled = true;
-                caseView.videoView2dPrefab = SceneBuilder.Prefab("VideoView2d", go => VideoView2d(null, go.transform)).transform;
-                caseView.videoView360Prefab = SceneBuilder.Prefab("VideoView360", go => VideoView360(null, go.transform)).transform;
+                caseView.videoView2dPrefab = SceneBuilder.Prefab("VideoView2d", go => SceneBuilder.Fill(go.AddComponent<VideoView>(), go.transform, 1)).transform;
+                caseView.videoView360Prefab = SceneBuilder.Prefab("VideoView360", go => VideoView360(go)).transform;
                 caseView.sidePanel = (RectTransform)SceneBuilder.Child("sidePanel", caseView.mainPanel.transform).transform;
                 caseView.stepsContainerView = (FsUIContainerView)SceneBuilder.Widget("stepsContainerView", typeof(FsUIContainerView), caseView.sidePanel, 0);
                 caseView.stepsContainerView.viewControllerPrefab = steps;
@@ -112,17 +113,11 @@ namespace JalviZa.Start
             });
         }
 
-        static VideoView VideoView2d(string name, Transform parent)
+        /// <summary>A 360 view on go; its setup is made when it is first initialized.</summary>
+        static Video360View VideoView360(GameObject go)
         {
-            VideoView view = name == null ? parent.gameObject.AddComponent<VideoView>() : (VideoView)SceneBuilder.Widget(name, typeof(VideoView), parent, 3);
-            SceneBuilder.Fill(view, view.transform, 1);
-            return view;
-        }
-
-        static Video360View VideoView360(string name, Transform parent)
-        {
-            Video360View view = name == null ? parent.gameObject.AddComponent<Video360View>() : (Video360View)SceneBuilder.Widget(name, typeof(Video360View), parent, 3);
-            SceneBuilder.Fill(view, view.transform, 1, "setup");
+            Video360View view = go.AddComponent<Video360View>();
+            SceneBuilder.Fill(view, go.transform, 1, "setup");
             view.videoView360SetupPrefab = SetupPrefab.transform;
             return view;
         }

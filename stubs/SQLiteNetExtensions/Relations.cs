@@ -88,8 +88,7 @@ namespace SQLiteNetExtensionsAsync.Extensions
                 }
                 else
                 {
-                    PropertyInfo own = ForeignKey(type, childType);
-                    value = own != null ? c.Find(own.GetValue(element), c.GetMapping(childType)) : Where(c, childType, ForeignKey(childType, type), key).FirstOrDefault();
+                    value = OneToOne(c, element, childType, key);
                 }
                 property.SetValue(element, value);
                 if (recursive && relation.Reads)
@@ -97,6 +96,14 @@ namespace SQLiteNetExtensionsAsync.Extensions
                     foreach (object child in value is IList list ? list.Cast<object>() : new[] { value }) Read(c, child, true, false);
                 }
             }
+        }
+
+        /// <summary>The one row: by this element's foreign key to it, else by its foreign key to this element.</summary>
+        static object OneToOne(SQLiteConnection c, object element, Type childType, object key)
+        {
+            Type type = element.GetType();
+            PropertyInfo own = ForeignKey(type, childType);
+            return own != null ? c.Find(own.GetValue(element), c.GetMapping(childType)) : Where(c, childType, ForeignKey(childType, type), key).FirstOrDefault();
         }
 
         /// <summary>The rows of childType joined to key by the link table, in the order the links were written.</summary>
@@ -181,8 +188,7 @@ namespace SQLiteNetExtensionsAsync.Extensions
                     }
                     else
                     {
-                        PropertyInfo own = ForeignKey(type, childType);
-                        object child = own != null ? c.Find(own.GetValue(element), c.GetMapping(childType)) : Where(c, childType, ForeignKey(childType, type), key).FirstOrDefault();
+                        object child = OneToOne(c, element, childType, key);
                         if (child != null) Delete(c, child, true);
                     }
                 }
