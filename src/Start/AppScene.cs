@@ -74,6 +74,9 @@ namespace JalviZa.Start
             scene.Controller<ProcedureCaseViewController>("ProcedureCaseViewController", false, caseView =>
             {
                 caseView.mainVideoPanel = SceneBuilder.Stretch((RectTransform)SceneBuilder.Child("mainVideoPanel", caseView.mainPanel.transform).transform);
+                // top right, leaving room for the side panel on its left and the thumbnail row below it
+                caseView.mainVideoPanel.pivot = Vector2.one;
+                caseView.mainVideoPanel.sizeDelta = new Vector2(-320, -180);
                 caseView.mainVideoView2d = (VideoView)SceneBuilder.Widget("mainVideoView2d", typeof(VideoView), caseView.mainVideoPanel, 0);
                 Video360View main360 = VideoView360(SceneBuilder.Child("mainVideoView360", caseView.mainVideoPanel));
                 SceneBuilder.Stretch(main360.rectTransform);

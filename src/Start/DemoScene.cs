@@ -21,6 +21,7 @@ namespace JalviZa.Start
             dataBinding.slider.maxValue = 100;
             ToggleGroupOf(dataBinding.toggleGroup, "0", "1", "2");
             ToggleGroupOf(dataBinding.toggleGroupEnum, "enumvalue1", "enumvalue2", "enumvalue3");
+            ((Button)SceneBuilder.Widget("btnClose", typeof(Button), dataBinding.mainPanel.transform, 0)).onClick.AddListener(dataBinding.HandleBtnClose);
 
             scene.Controller<DemoEventHandlerViewController>("EventHandlerViewController", true);
 
@@ -47,6 +48,8 @@ namespace JalviZa.Start
                     tabButton = (ToggleButton)SceneBuilder.Widget("tab" + (i + 1), typeof(ToggleButton), tabs.mainPanel.transform, 0),
                     tabView = (FsUITabView)SceneBuilder.Widget("tabView" + (i + 1), typeof(FsUITabView), tabs.mainPanel.transform, 0),
                 };
+                // hidden until its tab is on, as a tab view stands in the scene
+                tabs.tabs[i].tabView.gameObject.SetActive(false);
             }
 
             DemoTableViewController table = scene.Controller<DemoTableViewController>("TableViewController", true);

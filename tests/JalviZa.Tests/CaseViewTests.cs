@@ -149,6 +149,9 @@ namespace JalviZa.Tests
             string resumed = app.Do("click ProcedureCaseViewController/btnPlay");
             Assert.Equal(3, Regex.Matches(resumed, "s playing").Count);
             Assert.Contains("imgPauze [", resumed);
+            app.Do("slide sliderTime 0.95");
+            app.WaitUntil(s => Regex.Matches(s, @" ([0-9.]+)/\1s paused").Count == 3, "every player to end");
+            Assert.Equal(3, Regex.Matches(app.Do("click ProcedureCaseViewController/btnPlay"), " 0.00/[0-9.]+s playing").Count);
         }
 
         [Fact]
@@ -189,8 +192,12 @@ namespace JalviZa.Tests
             for (int i = 0; i < 40; i++) app.Do("click btnZoomIn");
             Assert.Contains("uv 0.30", AppRun.Line(app.Do("screen"), "displayUGUI"));
 
-            Assert.Contains("btnFullscreen [button minimizeSprite]", app.Do("click ProcedureCaseViewController/btnFullscreen"));
-            Assert.Contains("btnFullscreen [button maximizeSprite]", app.Do("click ProcedureCaseViewController/btnFullscreen"));
+            string fullscreen = app.Do("click ProcedureCaseViewController/btnFullscreen");
+            Assert.Contains("btnFullscreen [button minimizeSprite]", fullscreen);
+            Assert.StartsWith("mainVideoPanel [panel 1280x720]", AppRun.Line(fullscreen, "mainVideoPanel"));
+            string normal = app.Do("click ProcedureCaseViewController/btnFullscreen");
+            Assert.Contains("btnFullscreen [button maximizeSprite]", normal);
+            Assert.StartsWith("mainVideoPanel [panel 960x540]", AppRun.Line(normal, "mainVideoPanel"));
 
             string info = app.Do("click ProcedureCaseInformationViewController/btnFullscreen");
             Assert.StartsWith("infoContainerView [panel 1280x720]", AppRun.Line(info, "infoContainerView"));

@@ -27,6 +27,8 @@ namespace JalviZa.Tests
             Assert.Contains("txtInput [input] after", screen);
             Assert.Contains("lblTextEcho [label] hello", screen);
             Assert.Contains("lblSliderEcho [label] 30", demo.Do("slide slider 80"));
+            demo.Do("click btnClose");
+            demo.WaitUntil(s => !s.Contains("DataBindingViewController"), "the panel to close");
         }
 
         [Fact]
@@ -59,15 +61,24 @@ namespace JalviZa.Tests
             string root = demo.WaitUntil(s => !s.Contains("NavigationDetailViewController"), "the detail to hide");
             Assert.Contains("btnPushViewController", root);
             demo.WaitForLog("FsUIViewController ViewDidDisappear: NavigationDetailViewController");
+
+            // a pop past the root throws; the scene logs it and goes on
+            demo.Do("click btnPushViewController");
+            demo.Do("wait 0.8");
+            demo.Do("click btnPopViewController");
+            demo.Do("click btnPopViewController");
+            demo.WaitForLog("Exception: System.InvalidOperationException: Stack empty");
+            Assert.Contains("TabViewController", demo.Do("screen"));
         }
 
         [Fact]
         public void TabsSwitchUnlessDisabled()
         {
             using AppRun demo = Demo();
+            Assert.DoesNotMatch("tabView[23]", demo.Do("screen"));
             string screen = demo.Do("toggle tab2");
             Assert.Contains("tab2 [toggle on]", screen);
-            demo.WaitUntil(s => s.Contains("tabView2") && !s.Contains("tabView1"), "tab 2 alone");
+            demo.WaitUntil(s => s.Contains("tabView2") && !Regex.IsMatch(s, "tabView[13]"), "tab 2 alone");
             demo.Do("click btnDisableTabs");
             Assert.Contains("tab3 [toggle off disabled]", demo.Do("toggle tab3"));
             demo.Do("click btnEnableTabs");

@@ -79,6 +79,11 @@ namespace UnityStandIn
                 output.WriteLine("! cannot run '" + line + "': " + e.Message);
                 return true;
             }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return true;
+            }
         }
 
         bool Execute(string line)

@@ -84,7 +84,8 @@ namespace UnityStandIn
 
         public void Play()
         {
-            if (startedAt >= 0) return;
+            if (Playing) return;
+            baseMs = Now;
             if (baseMs >= DurationMs) baseMs = 0;
             startedAt = Engine.RealTime;
         }
