@@ -67,6 +67,7 @@ namespace EllaBex.Auth
         {
             this.TokenType = account.Properties["token_type"];
             this.ExpiresInSec = int.Parse(account.Properties["expires_in"]);
+            this.Properties["expiry_date_utc"] = account.Properties["expiry_date_utc"];
             this.AccessToken = account.Properties["access_token"];
             this.RefreshToken = account.Properties["refresh_token"];
         }

@@ -96,6 +96,12 @@ namespace EllaBex.Auth
 
             PasswordGrantResponse body = await refreshtask (req);
             
+            if(body == null)
+            {
+                this.SetError("Unknown error");
+                return null;
+            }
+
             if(!string.IsNullOrEmpty(body.Error))
             {
                 this.SetError(body.Message);

@@ -83,6 +83,7 @@ namespace EllaBex.AwaitHelpers
             await request.SendWebRequest();
 
             Debug.Log(request.downloadHandler.text);
+            request.Dispose();
 
             Debug.Log("RunUnityWebrequestTestAsync Done! Time: " + Time.time);
         }
