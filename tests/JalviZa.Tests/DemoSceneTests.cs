@@ -62,13 +62,13 @@ namespace JalviZa.Tests
             Assert.Contains("btnPushViewController", root);
             demo.WaitForLog("FsUIViewController ViewDidDisappear: NavigationDetailViewController");
 
-            // a pop past the root throws; the scene logs it and goes on
+            // a pop with only the root left keeps the root shown
             demo.Do("click btnPushViewController");
             demo.Do("wait 0.8");
             demo.Do("click btnPopViewController");
             demo.Do("click btnPopViewController");
-            demo.WaitForLog("Exception: System.InvalidOperationException: Stack empty");
-            Assert.Contains("TabViewController", demo.Do("screen"));
+            Assert.Contains("btnPushViewController", demo.WaitUntil(s => !s.Contains("NavigationDetailViewController"), "the detail to hide"));
+            Assert.DoesNotContain("Stack empty", demo.Log);
         }
 
         [Fact]
@@ -167,6 +167,34 @@ namespace JalviZa.Tests
             demo.WaitFor("NavigationDetailViewController [panel 1280x720]\n");
             demo.WaitForLog("FsUIViewController ViewDidAppear: NavigationDetailViewController");
             demo.WaitForLog("FsUIViewController ViewDidDisappear: NavigationRootViewController");
+        }
+    }
+
+    /// <summary>The data binder in this process, beside another script's listener.</summary>
+    [Collection("InProcess")]
+    public class DataBinderTests
+    {
+        [Fact]
+        public void TypingKeepsPartialNumbersAndClearingKeepsOtherListeners()
+        {
+            UnityStandIn.Engine.Run(() =>
+            {
+                var model = new TeldeVik.DataBind.FsBindExampleModel();
+                var field = new UnityEngine.GameObject("txtFloat").AddComponent<UnityEngine.UI.InputField>();
+                var binder = new TeldeVik.DataBind.FsDataBinder<TeldeVik.DataBind.FsBindExampleModel>(model);
+                binder.Bind("MyFloat", field, TeldeVik.DataBind.FsBindDirection.TwoWay);
+                field.text = "2.";
+                Assert.Equal("2.", field.text);
+                Assert.Equal(2f, model.MyFloat);
+
+                int heard = 0;
+                field.onValueChanged.AddListener(_ => heard++);
+                binder.ClearBindings();
+                field.text = "5";
+                Assert.Equal(1, heard);
+                Assert.Equal(2f, model.MyFloat);
+                return System.Threading.Tasks.Task.CompletedTask;
+            });
         }
     }
 }

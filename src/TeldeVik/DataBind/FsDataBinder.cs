@@ -94,6 +94,7 @@ namespace TeldeVik.DataBind
             }
 
             PropertyInfo propertyInfo = bindModelType.GetProperty(propertyName);
+            bool settingFromUI = false;
 
             if (DirectionFromObject(dir))
             {
@@ -101,7 +102,7 @@ namespace TeldeVik.DataBind
 
                 PropertyChangedEventHandler propertyChangedEventHandler = (object s, PropertyChangedEventArgs e) =>
                 {
-                    if (e.PropertyName == propertyName)
+                    if (e.PropertyName == propertyName && !settingFromUI)
                     {
                         SetInputFieldValue(inputField, propertyInfo);
                     }
@@ -114,6 +115,7 @@ namespace TeldeVik.DataBind
             {
                 UnityAction<string> unityAction = delegate (string value)
                 {
+                    settingFromUI = true;
                     try
                     {
                         if (string.IsNullOrEmpty(value) && MathHelper.IsNumericType(propertyInfo.PropertyType))
@@ -127,6 +129,7 @@ namespace TeldeVik.DataBind
                     {
                         Debug.LogError("Could not convert value '" + value + "' to type " + propertyInfo.PropertyType);
                     }
+                    settingFromUI = false;
                 };
 
                 inputField.onValueChanged.AddListener(unityAction);
@@ -187,6 +190,7 @@ namespace TeldeVik.DataBind
 
                 slider.onValueChanged.AddListener(unityAction);
                 AddUiEventBase(slider.onValueChanged);
+                AddUiEventHandler(unityAction);
             }
         }
 
@@ -295,6 +299,7 @@ namespace TeldeVik.DataBind
 
                     toggles[i].onValueChanged.AddListener(unityAction);
                     AddUiEventBase(toggles[i].onValueChanged);
+                    AddUiEventHandler(unityAction);
                 }
             }
         }
@@ -364,6 +369,17 @@ namespace TeldeVik.DataBind
             listOfEventHandlers.Add(unityAction);
         }
 
+        private void RemoveUiEventHandlers<T0>(UnityEventBase eventBase)
+        {
+            if (eventBase is UnityEvent<T0> unityEvent && uiEventHandlersT0.TryGetValue(typeof(T0), out object foundHandlerObject))
+            {
+                foreach (UnityAction<T0> unityAction in (List<UnityAction<T0>>)foundHandlerObject)
+                {
+                    unityEvent.RemoveListener(unityAction);
+                }
+            }
+        }
+
         public void ClearBindings()
         {
             // Remove EventHandlers for PropertyChanged
@@ -373,12 +389,15 @@ namespace TeldeVik.DataBind
             }
             propertyChangedEventHandlers.Clear();
 
-            // Remove unity events
+            // Remove the unity event handlers this binder added
             foreach (var unityEventBase in uiEventBaseList)
             {
-                unityEventBase.RemoveAllListeners();
+                RemoveUiEventHandlers<string>(unityEventBase);
+                RemoveUiEventHandlers<float>(unityEventBase);
+                RemoveUiEventHandlers<bool>(unityEventBase);
             }
             uiEventBaseList.Clear();
+            uiEventHandlersT0.Clear();
         }
 
         private string GetPropertyValueAsString(PropertyInfo propertyInfo)

@@ -31,6 +31,7 @@ namespace TeldeVik.MvcGui
             }
             if (pointers.Count == 2)
             {
+                firstFingerId = pointers[0].pointerId;
                 secondFingerId = t.pointerId;
 
                 FSTouch firstFinger = pointers.Find(x => x.pointerId == firstFingerId);

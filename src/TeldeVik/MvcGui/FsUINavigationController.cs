@@ -67,6 +67,10 @@ namespace TeldeVik.MvcGui
 
         public void PopViewController()
         {
+            if (viewControllerStack.Count <= 1)
+            {
+                return;
+            }
             var vci = viewControllerStack.Pop();
             vci.Hide();
             viewControllerStack.Peek().Show();

@@ -35,7 +35,7 @@ namespace TeldeVik.MvcGui
 
 			var scrollRectHeight = scrollCont.rect.height;
 
-			if (viewHeight >= scrollRectHeight) {
+			if (viewHeight >= scrollRectHeight && scrollBar.gameObject.activeSelf) {
 				scrollBar.gameObject.SetActive (false);
 				myRectTransform.SetSizeWithCurrentAnchors (RectTransform.Axis.Horizontal, myRectTransform.rect.width + scrollbarRec.rect.width);
 			}

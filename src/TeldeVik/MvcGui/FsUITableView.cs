@@ -137,6 +137,7 @@ namespace TeldeVik.MvcGui
 			DataSource.ClearCells ();
 			 
 			ContentTransform.DestroyChildrenImmediate ();
+			separators.Clear();
 		}
 
 		void CheckLayoutComponents ()

@@ -82,7 +82,7 @@ namespace TeldeVik.MvcGui
 			// hidden without transition at start
 			HideForcedMainView();
 
-			if (autoFindWidgets)
+			if (autoFindWidgets && mainPanel != null)
 			{
 				AutoFindWidgets(mainPanel);
 			}
@@ -190,6 +190,10 @@ namespace TeldeVik.MvcGui
 
 		public void ShowModal()
 		{
+			if (Visible)
+			{
+				return;
+			}
 			Show();
 			SetModal();
 		}
@@ -257,6 +261,7 @@ namespace TeldeVik.MvcGui
 		{
 			if (isModal)
 			{
+				isModal = false;
 				HideMask();
 				mainPanel.transform.SetParent(originalViewParent, false);
 			}
@@ -276,6 +281,7 @@ namespace TeldeVik.MvcGui
 		{
 			if (mainPanel == null)
 			{
+				onCompleteCallback?.Invoke();
 				return;
 			}
 
@@ -301,6 +307,7 @@ namespace TeldeVik.MvcGui
 		{
 			if (mainPanel == null)
 			{
+				onCompleteCallback?.Invoke();
 				return;
 			}
 

@@ -144,6 +144,10 @@ namespace TeldeVik.MvcGui
 		{
 			// find a viewcontroller with this id to use as an example
 			FsUIViewController uiViewController = GetViewController(viewControllerId);
+			if (uiViewController == null)
+			{
+				return null;
+			}
 			
 			// turn off original so it can't be found
 			uiViewController.gameObject.SetActive(false);
@@ -328,7 +332,7 @@ namespace TeldeVik.MvcGui
 			}
 			
 			Selectable nextSelectable = currentSelectable.FindSelectableOnDown();
-			if (nextSelectable == null)
+			if (nextSelectable == null && eventSystem.firstSelectedGameObject != null)
 			{
 				nextSelectable = eventSystem.firstSelectedGameObject.GetComponent<Selectable>();
 			}

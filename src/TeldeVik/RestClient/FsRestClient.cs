@@ -302,6 +302,7 @@ namespace TeldeVik.RestClient
                     UnityEngine.Debug.Log("UnityWebRequest success: " + unityWebRequest.downloadHandler.text);
                 }
             }
+            unityWebRequest.Dispose();
             return response;
         }
 
@@ -395,6 +396,7 @@ namespace TeldeVik.RestClient
 
                 UnityEngine.Debug.Log("DownloadFile write done");
                 FsRestResponse response = new FsRestResponse(unityWebRequest);
+                unityWebRequest.Dispose();
                 return response;
 
             }

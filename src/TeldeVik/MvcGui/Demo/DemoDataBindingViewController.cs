@@ -43,6 +43,7 @@ namespace TeldeVik.MvcGui.Demo
 		}
 
 		private void AddEventListeners(){
+			btnRemoveBinding.onClick.RemoveListener(RemoveDataBinding);
 			btnRemoveBinding.onClick.AddListener(RemoveDataBinding);
 		}
 

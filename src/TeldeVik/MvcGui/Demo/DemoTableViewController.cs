@@ -60,7 +60,9 @@ namespace TeldeVik.MvcGui.Demo
 		private IEnumerator TestupdateList()
 		{
 			yield return new WaitForSeconds (3);
-			list [1] = "AANGEPASTE DATA";
+			if (list.Count > 1) {
+				list [1] = "AANGEPASTE DATA";
+			}
 			tableView.CreateList ();
 		}
 
@@ -75,7 +77,9 @@ namespace TeldeVik.MvcGui.Demo
 
 		private void RefreshTable()
 		{
-			list.RemoveAt (0);
+			if (list.Count > 0) {
+				list.RemoveAt (0);
+			}
 			datasource.SetDataSource (list);
 			tableView.CreateList ();
 
