@@ -202,6 +202,7 @@ public class VideoManager : SingletonGameObject<VideoManager>
 
         if(allLoaded && TriggerSeekMainOnVideoLoaded)
         {
+            TriggerSeekMainOnVideoLoaded = false;
             SeekAll(mainPlayerCurrentTimeMs);
         }
     }
@@ -331,6 +332,7 @@ public class VideoManager : SingletonGameObject<VideoManager>
 
     void StartTimer()
     {
+        timerCancellationTokenSource.Cancel();
         timerCancellationTokenSource = new CancellationTokenSource();
         AwaitHelper.ExecuteRepeating(UpdateTime, JalviZaConstants.VideoUpdateTimeMs, timerCancellationTokenSource.Token);
     }

@@ -57,9 +57,9 @@ public class VideoViewBase : FsUIView, IPointerClickHandler, IScrollHandler
     // X,Y = Left, Top = 0,0 | X,Y = right,buttom = 1,1 | W = 0(max)/1(min)
     protected Rect GetUVRect(float x, float y, float w)
     {
+        w = Mathf.Clamp(w, 0.3f, 1f);
         x = Mathf.Clamp(x, 0, 1 - w);
         y = Mathf.Clamp(y, 0, 1 - w);
-        w = Mathf.Clamp(w, 0.3f, 1f);
         return new Rect(x, y, w, w);
     }
 }

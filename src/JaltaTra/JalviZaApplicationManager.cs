@@ -81,6 +81,7 @@ namespace JaltaTra
             procedureStepVideoDbRepository = new ProcedureStepVideoDbRepository(database);
 
             SingletonObject<JalviZaRestClient>.Instance.AddDefaultRequestHeader(JalviZaConstants.RestClientVersionHeaderKey, JalviZaConstants.ClientVersion);
+            initialized = true;
         }
 
         public async Task InitializeDownloadManager()

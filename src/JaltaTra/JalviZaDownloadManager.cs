@@ -266,7 +266,15 @@ namespace JaltaTra
             {
                 return;
             }
-            await ProcessDownloadQueue();
+            try
+            {
+                await ProcessDownloadQueue();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+                SetDownloadDone();
+            }
         }
 
         /// <summary>
@@ -470,6 +478,7 @@ namespace JaltaTra
         {
             isDownloading = false;
             currentDownloadProcedureCase = null;
+            currentDownloadProcedureStepVideo = null;
         }
 
         /// <summary>

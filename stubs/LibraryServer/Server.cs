@@ -107,11 +107,12 @@ namespace LibraryServer
                 (JsonObject pc, JsonObject s) = StepOf(step);
                 if (s == null || FindLog(c, (int)pc["id"], token) == null || !HasVideo(pc, viewpoint, resolution))
                     return Dto(c, new JsonObject { ["downloadlink"] = null }, 403);
-                return Dto(c, new JsonObject { ["downloadlink"] = Root + $"api/proceduresteps/{step}/videos/{viewpoint}/{resolution}" });
+                return Dto(c, new JsonObject { ["downloadlink"] = Root + $"api/proceduresteps/{step}/videos/{viewpoint}/{resolution}?token={token}" });
             });
-            app.MapGet("/api/proceduresteps/{step:int}/videos/{viewpoint:int}/{resolution:int}", (int step, int viewpoint, int resolution) =>
+            app.MapGet("/api/proceduresteps/{step:int}/videos/{viewpoint:int}/{resolution:int}", (HttpContext c, int step, int viewpoint, int resolution) =>
             {
                 (JsonObject pc, JsonObject s) = StepOf(step);
+                if (s != null && FindLog(c, (int)pc["id"], c.Request.Query["token"]) == null) return Results.StatusCode(403);
                 return s != null && HasVideo(pc, viewpoint, resolution) ? File((string)s["video"], "video/mp4") : Results.NotFound();
             });
             app.MapGet("/api/procedurecases/sponsorlogo/{id:int}", (int id) =>

@@ -95,7 +95,7 @@ namespace JalviZa.Tests
         }
 
         [Fact]
-        public void LogoutConfirmsForgetsTheAccountAndQuits()
+        public void LogoutConfirmsForgetsTheAccountAndShowsTheLogin()
         {
             using var server = TestServer.ForAnApp();
             string dataPath;
@@ -104,8 +104,12 @@ namespace JalviZa.Tests
                 SignIn(app);
                 Assert.Contains("Do you want to log out?", app.Do("click btnLogout"));
                 app.Do("click PopupButton(Clone)#1");
-                Assert.True(app.HasExited);
+                Assert.DoesNotContain("tglProcedures", app.WaitFor("btnLogin [button]"));
+                Assert.Contains("lblUserName [label] Anna Visser", SignIn(app));
                 dataPath = app.DataPath;
+                app.Do("click btnLogout");
+                app.Do("click PopupButton(Clone)#1");
+                app.WaitFor("btnLogin [button]");
             }
             using AppRun next = new AppRun(apiRoot: server.Root, dataPath: dataPath);
             next.WaitFor("txtEmail [input]");

@@ -56,6 +56,22 @@ namespace JalviZa.Tests
         }
 
         [Fact]
+        public void OnlyTheFinishedCasesCellShowsItComplete()
+        {
+            using var server = TestServer.ForAnApp();
+            using AppRun app = new AppRun(apiRoot: server.Root);
+            StartDownload(app);
+            app.WaitFor("lblMessage [label] Downloading...");
+            app.Do("click btnDownload#1");
+            app.Do("click PopupButton(Clone)#1");
+            app.WaitFor("lblBadgeDownload [label] 2");
+            app.Do("toggle tglDownloads");
+            string done = app.WaitFor("lblDownload [label] Download complete", 90);
+            Assert.Equal("lblTotalDownload [label] 100%", AppRun.Line(done, "lblTotalDownload"));
+            Assert.Equal("lblTotalDownload [label] 0%", AppRun.Line(done, "lblTotalDownload", 2));
+        }
+
+        [Fact]
         public void QuittingDuringADownloadResumesItOnTheNextStart()
         {
             using var server = TestServer.ForAnApp();
@@ -135,6 +151,33 @@ namespace JalviZa.Tests
                 Assert.Equal(new[] { "Error downloading case. Could not start download.", "Error downloading case. Could not get case data." }, errors);
                 Assert.Equal(0, manager.DownloadManager.GetAmountDownloads());
             });
+        }
+
+        [Fact]
+        public void ADownloadCutByTheNetworkLeavesTheQueueGoing()
+        {
+            var server = TestServer.ForThisProcess();
+            InProcess.Run(async manager =>
+            {
+                async Task SignIn() => manager.SetAccount(new JalviZaAuthAccount { AccessToken = ((EllaBex.Auth.PasswordGrantAuthAccount)(await RestClientTests.SignInAs(AppSceneTests.Anna, AppSceneTests.AnnaPassword)).Account).AccessToken });
+                await SignIn();
+                await manager.InitializeDownloadManager();
+                manager.DownloadManager.StopDownloadService();
+                await manager.DownloadManager.DownloadProcedureCase(await manager.GetRemoteProcedureCase(1));
+                var queued = manager.DownloadManager.procedureCasesToDownload.Single();
+                await manager.DownloadManager.CheckDownloadQueue();
+
+                server.Dispose();
+                await manager.DownloadManager.CheckDownloadQueue();
+                Assert.Equal(0, queued.Steps.SelectMany(s => s.ProcedureStepVideos).Count(v => v.IsDownloaded));
+
+                server = TestServer.ForThisProcess();
+                await SignIn();
+                queued.DownloadToken = (await manager.StartProcedureCaseDownload(1)).Token;
+                await manager.DownloadManager.CheckDownloadQueue();
+                Assert.Equal(1, queued.Steps.SelectMany(s => s.ProcedureStepVideos).Count(v => v.IsDownloaded));
+            });
+            server.Dispose();
         }
     }
 }

@@ -22,6 +22,7 @@ namespace JalviZa.Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
             Engine.Run(async () =>
             {
+                typeof(JalviZaApplicationManager).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(JalviZaApplicationManager.Instance, false);
                 await JalviZaApplicationManager.Instance.Initialize();
                 await body(JalviZaApplicationManager.Instance);
             });

@@ -56,6 +56,7 @@ namespace JalviZa.Tests
                 Assert.Equal("Anna Visser", (await manager.GetCurrentUser()).Name);
                 Assert.Equal(new[] { 1, 2 }, (await manager.GetRemoteProcedures(1)).Select(p => p.ID));
                 Assert.Equal("Cholecystectomy", (await manager.GetRemoteProcedures(0, "CHOLE")).Single().Name);
+                Assert.Empty(await manager.GetRemoteProcedures(1, "CHOLE"));
                 List<ProcedureCase> cases = await manager.GetRemoteProcedureCases(1, "rev");
                 Assert.Equal(1f, cases.Single().DownloadsLeft);
                 ProcedureCase whole = await manager.GetRemoteProcedureCase(2);

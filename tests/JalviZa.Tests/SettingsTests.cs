@@ -56,11 +56,18 @@ namespace JalviZa.Tests
         [Fact]
         public void EscapeLeavesFullscreenAndSavesThat()
         {
-            using AppRun app = downloaded.Start();
+            using AppRun app = downloaded.Start(copy =>
+            {
+                string file = Path.Combine(copy, "jalviza-deo-settings.json");
+                JObject settings = JObject.Parse(File.ReadAllText(file));
+                settings["ResolutionWidth"] = 1000;
+                File.WriteAllText(file, settings.ToString());
+            });
             OpenSettings(app);
             app.Do("toggle tglFullscreen");
             app.Do("click btnSave");
             Assert.True((bool)Saved(app)["Fullscreen"]);
+            Assert.Equal(1000, (int)Saved(app)["ResolutionWidth"]);
             app.Do("key Escape");
             Assert.False((bool)Saved(app)["Fullscreen"]);
             app.Do("toggle tglDownloads");
@@ -72,8 +79,19 @@ namespace JalviZa.Tests
         public void AChosenDataFolderTakesTheDownloadedFilesAndCasesStillPlay()
         {
             using AppRun app = downloaded.Start();
-            string folder = Directory.CreateTempSubdirectory("jalviza-data-").FullName;
+            string blocked = Directory.CreateTempSubdirectory("jalviza-data-").FullName;
+            File.WriteAllText(Path.Combine(blocked, "images"), "");
             OpenSettings(app);
+            app.Answer("click btnSelectDataPath", blocked);
+            app.Do("click btnSave");
+            app.WaitFor("lblMessage [label] An error occured: ", 30);
+            Assert.Null((string)Saved(app)["DataPath"]);
+            Assert.Equal(8, Directory.GetFiles(Path.Combine(app.DataPath, "download", "videos"), "*.mp4", SearchOption.AllDirectories).Length);
+            app.Do("click PopupButton(Clone)#1");
+            app.WaitUntil(s => !s.Contains("Popup(Clone)"), "the error to close");
+
+            // another file system, where a folder cannot be renamed into place
+            string folder = Directory.CreateDirectory(Path.Combine("/dev/shm", Path.GetFileName(Directory.CreateTempSubdirectory("jalviza-data-").FullName))).FullName;
             string chosen = app.Answer("click btnSelectDataPath", folder);
             Assert.Contains("? Select DLivemed data folder", chosen);
             Assert.Contains("lblCurrentPath [label] " + folder, chosen);
@@ -87,6 +105,7 @@ namespace JalviZa.Tests
             app.Do("toggle tglProcedures");
             app.WaitFor("ProcedureCell(Clone)");
             Assert.Contains(downloaded.VideoFile(21, 2, 2), CaseViewTests.Open(app));
+            Directory.Delete(folder, true);
         }
 
         [Fact]

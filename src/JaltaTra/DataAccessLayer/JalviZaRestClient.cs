@@ -73,8 +73,7 @@ namespace JaltaTra.DataAccessLayer
             var result = await Get<ProcedureCaseDownloadLinkDTO>(getDownloadLinkAction);
             if (result != null)
             {
-                _ = result.Data.Downloadlink;
-                string downloadAction = string.Format(JalviZaConstants.RestProcedureStepVideoPath, video.ProcedureStepID.ToString(), video.CameraViewpointID.ToString(), video.VideoResolutionID.ToString());
+                string downloadAction = result.Data.Downloadlink;
                 await Download(dirPath, fullPath, downloadAction, token);
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using JaltaTra.BusinessLayer.Models;
 using JaltaTra.DataAccessLayer.DTO;
@@ -17,7 +18,7 @@ namespace JaltaTra.DataAccessLayer
             }
             if (!string.IsNullOrEmpty(keyword))
             {
-                queryString = queryString + (queryString.Length == 0 ? "?" : "&") + "keyword=" + keyword;
+                queryString = queryString + (queryString.Length == 0 ? "?" : "&") + "keyword=" + Uri.EscapeDataString(keyword);
             }
             var procedures = await SingletonObject<JalviZaRestClient>.Instance.Get<ProcedureCasesDTO>(JalviZaConstants.RestProcedureCasesPath + queryString);
             return procedures.Data;

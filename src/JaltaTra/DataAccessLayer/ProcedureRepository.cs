@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using JaltaTra.DataAccessLayer.DTO;
 using TeldeVik.Helpers;
@@ -16,7 +17,7 @@ namespace JaltaTra.DataAccessLayer
             }
             if (!string.IsNullOrEmpty(keyword))
             {
-                queryString = "?keyword=" + keyword;
+                queryString = queryString + (queryString.Length == 0 ? "?" : "&") + "keyword=" + Uri.EscapeDataString(keyword);
             }
             var procedures = await SingletonObject<JalviZaRestClient>.Instance.Get<ProceduresDTO>(JalviZaConstants.RestProceduresPath + queryString);
             return procedures.Data;

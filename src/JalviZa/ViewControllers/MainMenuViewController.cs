@@ -92,7 +92,7 @@ namespace JalviZa.ViewControllers
             Hide();
             FsUIViewController login = FsUIViewManager.Instance.GetViewController(JalviZaConstants.LoginViewController);
             login.Show();
-            Application.Quit();
+            SingletonObject<JalviZaApplicationManager>.Instance.DownloadManager.StopDownloadService();
         }
 
         public void Quit()

@@ -101,6 +101,11 @@ namespace JalviZa.ViewControllers
 
 		private void DownloadManager_OnProcedureCaseDownloadComplete(object sender, ProcedureCaseDownloadCompleteEventArgs e)
 		{
+			if (e.ProcedureCase.ID != this.ProcedureCase.ID)
+			{
+				return;
+			}
+
 			this.UpdateTotalDownload(1f);
 		}
 

@@ -211,7 +211,17 @@ namespace JalviZa.ViewControllers
 			// second download. Afterwards CheckDownload switches the cell to the downloading
 			// state.
 			this.btnDownload.interactable = false;
-			await SingletonObject<JalviZaApplicationManager>.Instance.DownloadManager.DownloadProcedureCase(ProcedureCase);
+			try
+			{
+				await SingletonObject<JalviZaApplicationManager>.Instance.DownloadManager.DownloadProcedureCase(ProcedureCase);
+			}
+			catch (Exception ex)
+			{
+				Debug.LogException(ex);
+				this.btnDownload.interactable = true;
+				this.lblMessage.text = "Error downloading case.";
+				return;
+			}
 			this.ProcedureCase.IsDownloading = true;
 			this.CheckDownload();
 		}

@@ -459,10 +459,10 @@ namespace JalviZa.ViewControllers
         void UpdateCurrentTime(float ms)
         {
             TimeSpan timeSpan = new TimeSpan(0, 0, (int)(ms / 1000));
-            lblCurrentTime.text = timeSpan.ToString(@"mm\:ss");
+            lblCurrentTime.text = timeSpan.ToString(timeSpan.TotalHours >= 1 ? @"h\:mm\:ss" : @"mm\:ss");
 
             TimeSpan totalTime = new TimeSpan(0, 0, (int)(SingletonGameObject<JalviZa.VideoManager>.Instance.CurrentClipDurationMs/1000));
-            lblTotalTime.text = totalTime.ToString(@"mm\:ss");
+            lblTotalTime.text = totalTime.ToString(totalTime.TotalHours >= 1 ? @"h\:mm\:ss" : @"mm\:ss");
         }
 
 		void HandleSliderTimeValueChanged(float arg0)

@@ -274,11 +274,11 @@ namespace JalviZa.ViewControllers
                     moveFileVS.Hide();
                     Hide();
                 }, true);
+
+                OnDataPathChanged?.Invoke(this, EventArgs.Empty);
             }
 
             JalviZaApplicationManager.Instance.DownloadManager.ResumeDownloadService();
-
-            OnDataPathChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private async Task MoveFiles(string previousDataPath, string newDataPath)
@@ -304,11 +304,15 @@ namespace JalviZa.ViewControllers
                 Debug.Log("MoveFolder: " + fromPath + ", to: " + toPath);
                 var imagesSourceDirectory = new System.IO.DirectoryInfo(fromPath);
                 var imagesTargetDirectory = new System.IO.DirectoryInfo(toPath);
-                CopyDir.CopyAll(imagesSourceDirectory, imagesTargetDirectory);
+                if (imagesSourceDirectory.Exists)
+                {
+                    CopyDir.CopyAll(imagesSourceDirectory, imagesTargetDirectory);
+                }
             }
             catch (Exception e)
             {
                 Debug.LogError("MoveFiles error from " + fromPath + " to " + toPath + ": " + e.Message);
+                throw;
             }
         }
     }

@@ -155,7 +155,7 @@ namespace JalviZa.ViewControllers
         private void HandleButtonSaveClick()
         {
             bool fullscreen = tglFullscreen.isOn;
-            Resolution selectedResolution = supportedResolutions[selectedResolutionIndex];
+            Resolution selectedResolution = selectedResolutionIndex >= 0 ? supportedResolutions[selectedResolutionIndex] : ResolutionManager.GetCurrentWindowResolution();
 
             JalviZaApplicationManager.Instance.appSettings.SetResolution(selectedResolution.width, selectedResolution.height);
             JalviZaApplicationManager.Instance.appSettings.Fullscreen = fullscreen;
@@ -200,13 +200,10 @@ namespace JalviZa.ViewControllers
             //Make sure downloadservice is not accessing the datapath
             string previousDataPath = JalviZaDownloadHelper.GetDataRootFolder();
 
-            //set datapath to settings
-            JalviZaApplicationManager.Instance.appSettings.SetNewDataPath(newDataPath, previousDataPath);
-            JalviZaApplicationManager.Instance.SaveSettings();
-
             JalviZaApplicationManager.Instance.DownloadManager.StopDownloadService();
             await Task.Delay(1000);
 
+            FsUIPopupViewController moveFileVS = null;
             try
             {
                 //move data to new location
@@ -220,19 +217,23 @@ namespace JalviZa.ViewControllers
                 if (drive.TotalFreeSpace >= JalviZaConstants.MinFreeSpaceDataRelocation)
                 {
                     // popup 
-                    var moveFileVS = SingletonGameObject<FsUIViewManager>.Instance.OpenPopup(true);
+                    moveFileVS = SingletonGameObject<FsUIViewManager>.Instance.OpenPopup(true);
                     moveFileVS.SetTitle("Warning");
                     moveFileVS.SetMessage(String.Format("Moving data folder. Do not turn of this application during this process."));
                     moveFileVS.Show();
 
                     //move the files
-                    var moveFilesTask = MoveFiles(SingletonObject<JalviZaApplicationManager>.Instance.appSettings.PreviousDataPath, SingletonObject<JalviZaApplicationManager>.Instance.appSettings.DataPath);
+                    var moveFilesTask = MoveFiles(previousDataPath, newDataPath);
 
                     //delay at least 3 seconds
                     var delayTask = Task.Delay(3000);
 
                     //wait for both to complete
                     await Task.WhenAll(moveFilesTask, delayTask);
+
+                    //set datapath to settings
+                    JalviZaApplicationManager.Instance.appSettings.SetNewDataPath(newDataPath, previousDataPath);
+                    JalviZaApplicationManager.Instance.SaveSettings();
 
                     moveFileVS.Hide();
                 }
@@ -249,6 +250,15 @@ namespace JalviZa.ViewControllers
             catch (Exception e)
             {
                 Debug.Log(e.Message);
+                if (moveFileVS != null)
+                {
+                    moveFileVS.Hide();
+                }
+                var errorPopup = SingletonGameObject<FsUIViewManager>.Instance.OpenPopup(true);
+                errorPopup.SetTitle("Warning");
+                errorPopup.SetMessage("An error occured: " + e.Message);
+                errorPopup.AddCancelButton("OK");
+                errorPopup.Show();
             }
 
             JalviZaApplicationManager.Instance.DownloadManager.ResumeDownloadService();
@@ -268,6 +278,22 @@ namespace JalviZa.ViewControllers
                 MoveFolder(sourceImages, targetImages);
                 MoveFolder(sourceLogos, targetLogos);
                 MoveFolder(sourceVideos, targetVideos);
+
+                //delete the previous folders once all are copied
+                foreach (string source in new[] { sourceImages, sourceLogos, sourceVideos })
+                {
+                    try
+                    {
+                        if (Directory.Exists(source))
+                        {
+                            Directory.Delete(source, true);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError("Directory.Delete error: " + e.Message);
+                    }
+                }
             });
         }
 
@@ -276,11 +302,15 @@ namespace JalviZa.ViewControllers
             try
             {
                 Debug.Log("MoveFolder: " + fromPath + ", to: " + toPath);
-                Directory.Move(fromPath, toPath);
+                if (Directory.Exists(fromPath))
+                {
+                    CopyDir.CopyAll(new DirectoryInfo(fromPath), new DirectoryInfo(toPath));
+                }
             }
             catch (Exception e)
             {
                 Debug.LogError("MoveFiles error from " + fromPath + " to " + toPath + ": " + e.Message);
+                throw;
             }
         }
 
