@@ -387,6 +387,7 @@ namespace TeldeVik.RestClient
                 UnityWebRequest unityWebRequest = GetUnityWebRequest(request);
                 // Writes the body straight to localPath. FsRestResponse skips DownloadHandlerFile,
                 // so Content stays null.
+                unityWebRequest.downloadHandler.Dispose();
                 unityWebRequest.downloadHandler = new DownloadHandlerFile(localFilePath);
 
                 UnityWebRequestAsyncOperation webRequestAsyncOperation = unityWebRequest.SendWebRequest();

@@ -23,13 +23,14 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
-    public class DownloadHandler
+    public class DownloadHandler : IDisposable
     {
         internal readonly MemoryStream buffer = new MemoryStream();
         public byte[] data => buffer.ToArray();
         public string text => Encoding.UTF8.GetString(buffer.ToArray());
         internal virtual Stream Open() => buffer;
         internal virtual void Close(Stream stream) { }
+        public void Dispose() => buffer.Dispose();
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
