@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using EllaBex.Auth.BusinessLayer;
 using JaltaTra;
 using Xunit;
 
@@ -138,8 +137,7 @@ namespace JalviZa.Tests
             using var server = TestServer.ForThisProcess();
             InProcess.Run(async manager =>
             {
-                var account = (EllaBex.Auth.PasswordGrantAuthAccount)(await RestClientTests.SignInAs(AppSceneTests.Anna, AppSceneTests.AnnaPassword)).Account;
-                manager.SetAccount(new JalviZaAuthAccount { AccessToken = account.AccessToken });
+                await RestClientTests.SignedIn(manager);
                 await manager.InitializeDownloadManager();
                 var errors = new System.Collections.Generic.List<string>();
                 manager.DownloadManager.OnProcedureCaseDownloadError += (s, e) => errors.Add(e.Message);
@@ -159,23 +157,23 @@ namespace JalviZa.Tests
             var server = TestServer.ForThisProcess();
             InProcess.Run(async manager =>
             {
-                async Task SignIn() => manager.SetAccount(new JalviZaAuthAccount { AccessToken = ((EllaBex.Auth.PasswordGrantAuthAccount)(await RestClientTests.SignInAs(AppSceneTests.Anna, AppSceneTests.AnnaPassword)).Account).AccessToken });
-                await SignIn();
+                await RestClientTests.SignedIn(manager);
                 await manager.InitializeDownloadManager();
                 manager.DownloadManager.StopDownloadService();
                 await manager.DownloadManager.DownloadProcedureCase(await manager.GetRemoteProcedureCase(1));
                 var queued = manager.DownloadManager.procedureCasesToDownload.Single();
+                int Downloaded() => queued.Steps.SelectMany(s => s.ProcedureStepVideos).Count(v => v.IsDownloaded);
                 await manager.DownloadManager.CheckDownloadQueue();
 
                 server.Dispose();
                 await manager.DownloadManager.CheckDownloadQueue();
-                Assert.Equal(0, queued.Steps.SelectMany(s => s.ProcedureStepVideos).Count(v => v.IsDownloaded));
+                Assert.Equal(0, Downloaded());
 
                 server = TestServer.ForThisProcess();
-                await SignIn();
+                await RestClientTests.SignedIn(manager);
                 queued.DownloadToken = (await manager.StartProcedureCaseDownload(1)).Token;
                 await manager.DownloadManager.CheckDownloadQueue();
-                Assert.Equal(1, queued.Steps.SelectMany(s => s.ProcedureStepVideos).Count(v => v.IsDownloaded));
+                Assert.Equal(1, Downloaded());
             });
             server.Dispose();
         }

@@ -26,7 +26,7 @@ namespace JalviZa.Tests
             return signIn;
         }
 
-        static async Task SignedIn(JalviZaApplicationManager manager, string email = "anna.visser@example.org", string password = "anna-pass")
+        internal static async Task SignedIn(JalviZaApplicationManager manager, string email = "anna.visser@example.org", string password = "anna-pass")
         {
             PasswordGrantAuthAccount account = (PasswordGrantAuthAccount)(await SignInAs(email, password)).Account;
             manager.SetAccount(new JalviZaAuthAccount { AccessToken = account.AccessToken });
