@@ -383,7 +383,7 @@ public class VideoManager : SingletonGameObject<VideoManager>
         AwaitHelper.ExecuteRepeating(UpdateScrub, JalviZaConstants.VideoScrubTimeMs, scrubCancellationTokenSource.Token);
     }
 
-    public void StopScubbing()
+    public void StopScrubbing()
     {
         scrubCancellationTokenSource.Cancel();
 

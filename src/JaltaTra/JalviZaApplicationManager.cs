@@ -247,7 +247,7 @@ namespace JaltaTra
             return null;
         }
 
-        public async Task<List<ProcedureCase>> GetLocalProcedureCases(int prodedureId, string keyword = "")
+        public async Task<List<ProcedureCase>> GetLocalProcedureCases(int procedureId, string keyword = "")
         {
             try
             {
@@ -255,11 +255,11 @@ namespace JaltaTra
 
                 if (String.IsNullOrEmpty(keyword))
                 {
-                    return await procedureCaseDbRepository.GetItems(x => x.ProcedureID == prodedureId);
+                    return await procedureCaseDbRepository.GetItems(x => x.ProcedureID == procedureId);
                 }
                 else
                 {
-                    return await procedureCaseDbRepository.GetItems(x => x.ProcedureID == prodedureId && x.Name.ToLower().Contains(keyword));
+                    return await procedureCaseDbRepository.GetItems(x => x.ProcedureID == procedureId && x.Name.ToLower().Contains(keyword));
                 }
             }
             catch(Exception e)
@@ -270,9 +270,9 @@ namespace JaltaTra
             return null;
         }
 
-        public async Task<int> GetAmountLocalProcedureCases(int prodedureId)
+        public async Task<int> GetAmountLocalProcedureCases(int procedureId)
         {
-            int procedureCaseCount = await procedureCaseDbRepository.GetIemsCount(x => x.ProcedureID == prodedureId);
+            int procedureCaseCount = await procedureCaseDbRepository.GetItemsCount(x => x.ProcedureID == procedureId);
             return procedureCaseCount;
         }
 

@@ -19,7 +19,7 @@ namespace JalviZa.Tests
     {
         public static async Task<PasswordGrantAuthenticator> SignInAs(string email, string password)
         {
-            JalviZaRestClient.Instance.OAtuhTokenPath = JalviZaConstants.RestOAuthTokenPath;
+            JalviZaRestClient.Instance.OAuthTokenPath = JalviZaConstants.RestOAuthTokenPath;
             PasswordGrantAuthenticator signIn = new PasswordGrantAuthenticator(JalviZaConstants.ServiceId, JalviZaConstants.ClientId, JalviZaConstants.ClientSecret, JalviZaRestClient.Instance.Login);
             signIn.SetCredentials(email, password);
             await signIn.SignInAsync(CancellationToken.None);

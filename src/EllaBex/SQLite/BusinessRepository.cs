@@ -35,7 +35,7 @@ namespace EllaBex.SQLite
             return db.Connection.FindAsync<T>(id);
         }
 
-        public Task<int> GetIemsCount(Expression<Func<T, bool>> predicate)
+        public Task<int> GetItemsCount(Expression<Func<T, bool>> predicate)
         {
             return db.Connection.Table<T>().Where(predicate).CountAsync();
         }

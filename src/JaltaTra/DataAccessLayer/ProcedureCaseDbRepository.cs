@@ -64,8 +64,8 @@ namespace JaltaTra.DataAccessLayer
                 }
             }
 
-            var procedureCaseViepointRepo = new ProcedureCaseViewpointDbRepository(db);
-            var procedureCaseViewpoints = await procedureCaseViepointRepo.GetProcedureCaseViewpoints(procedureCase.ID);
+            var procedureCaseViewpointRepo = new ProcedureCaseViewpointDbRepository(db);
+            var procedureCaseViewpoints = await procedureCaseViewpointRepo.GetProcedureCaseViewpoints(procedureCase.ID);
 
             procedureCase.CameraViewpoints.Sort(delegate (CameraViewpoint x, CameraViewpoint y)
             {

@@ -43,7 +43,7 @@ namespace JalviZa.ViewControllers
         private IEnumerator SetFirstSelectable()
         {
             yield return new WaitForSeconds(1.5f);
-            CheckFistSelectable();
+            CheckFirstSelectable();
         }
 
         private void AddEventHandlers()
@@ -122,7 +122,7 @@ namespace JalviZa.ViewControllers
             txtEmail.interactable = false;
             lblErrorMessage.text = "";
 
-            SingletonObject<JalviZaRestClient>.Instance.OAtuhTokenPath = JalviZaConstants.RestOAuthTokenPath;
+            SingletonObject<JalviZaRestClient>.Instance.OAuthTokenPath = JalviZaConstants.RestOAuthTokenPath;
 
             var signIn = new PasswordGrantAuthenticator(JalviZaConstants.ServiceId, JalviZaConstants.ClientId, JalviZaConstants.ClientSecret, SingletonObject<JalviZaRestClient>.Instance.Login);
             signIn.SetCredentials(email, password);

@@ -479,7 +479,7 @@ namespace JalviZa.ViewControllers
         {
             isScrubbing = false;
 
-            SingletonGameObject<JalviZa.VideoManager>.Instance.StopScubbing();
+            SingletonGameObject<JalviZa.VideoManager>.Instance.StopScrubbing();
         }
 
         void VideoManager_OnPlayStateChanged(object sender, VideoPlayStateEventArgs e)

@@ -217,12 +217,12 @@ namespace TeldeVik.MvcGui
 			}
 		}
 
-		public void PurgeUnusedSeparators (int amoundNeeded) {
+		public void PurgeUnusedSeparators (int amountNeeded) {
 			if (separators.Count <= 0)
 				return;
 
-			if (separators.Count > amoundNeeded) {
-				for (int i = separators.Count - 1; i >= amoundNeeded; i--) {
+			if (separators.Count > amountNeeded) {
+				for (int i = separators.Count - 1; i >= amountNeeded; i--) {
 					Destroy(separators[i]);
 					separators.RemoveAt(i);
 				}

@@ -438,7 +438,7 @@ namespace TeldeVik.MvcGui
 		protected virtual void ViewDidAppear()
 		{
 			FsUIViewManager.Instance.PrintDebug($"FsUIViewController ViewDidAppear: {gameObject.name}", gameObject);
-			CheckFistSelectable();
+			CheckFirstSelectable();
 		}
 		
 		/// <summary>
@@ -458,7 +458,7 @@ namespace TeldeVik.MvcGui
 		}
 		#endregion view events
 
-		protected void CheckFistSelectable()
+		protected void CheckFirstSelectable()
 		{
 			if (setFirstSelectable)
 			{

@@ -26,7 +26,7 @@ namespace TeldeVik.MvcGui
 
 			if (isResizable)
 			{
-				SetResizeble();
+				SetResizable();
 			}
 
 			canvas = GetComponent<Canvas>();
@@ -39,7 +39,7 @@ namespace TeldeVik.MvcGui
 			fsDrag.InitializeDraggable(containToParentBounds);
 		}
 
-		protected void SetResizeble()
+		protected void SetResizable()
 		{
 			FsUIResizable fsResize = gameObject.AddComponent<FsUIResizable>();
 			fsResize.InitializeResizeHandle(resizeHandlePrefab, minSize, maxSize);

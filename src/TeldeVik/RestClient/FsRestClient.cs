@@ -34,7 +34,7 @@ namespace TeldeVik.RestClient
         private Uri BaseUri { get; set; }
         public bool Debuggable { get; set; }
         // Defines where oauth token must be requested. Should be overriden in descendant clients. Eg. "api/v1/login/password"
-        public string OAtuhTokenPath { get; set; }
+        public string OAuthTokenPath { get; set; }
 
         public event EventHandler OnCallExecuted;
         public event EventHandler<DownloadProgressEventArgs> OnFileDownloadProgress;
@@ -202,7 +202,7 @@ namespace TeldeVik.RestClient
         public async Task<bool> Send(string action, object obj, bool isNewItem = true)
         {
             FsRestResponse response = await GetResponseFromSend(action, obj, isNewItem);
-            if (response != null && response.IsSucces())
+            if (response != null && response.IsSuccess())
             {
                 return true;
             }
@@ -474,12 +474,12 @@ namespace TeldeVik.RestClient
         }
 
         /// <summary>
-        /// POSTs to OAtuhTokenPath, because isNewItem defaults to true. Returns null when there is
+        /// POSTs to OAuthTokenPath, because isNewItem defaults to true. Returns null when there is
         /// no response or its body was empty. An error body may still deserialize into a result.
         /// </summary>
         public async Task<PasswordGrantResponse> Login(PasswordGrantRequest passwordGrantRequest)
         {
-            var response = await SendWithResponse<PasswordGrantResponse>(OAtuhTokenPath, passwordGrantRequest);
+            var response = await SendWithResponse<PasswordGrantResponse>(OAuthTokenPath, passwordGrantRequest);
             return response?.Data;
         }
 

@@ -76,13 +76,13 @@ namespace TeldeVik.RestClient
         }
 
         /// <summary>
-        /// Network failures and HTTP error statuses both count. IsSucces is its exact negation.
+        /// Network failures and HTTP error statuses both count. IsSuccess is its exact negation.
         /// </summary>
         public bool IsError()
         {
             return IsHttpError || IsNetworkError;
         }
-        public bool IsSucces()
+        public bool IsSuccess()
         {
             return !IsError();
         }
