@@ -129,12 +129,12 @@ public class VideoManager : SingletonGameObject<VideoManager>
     /// <summary>
     /// Handles Event
     /// </summary>
-    private void HandleMainMediaPlayerEvent(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2)
+    private void HandleMainMediaPlayerEvent(MediaPlayer mediaPlayer, MediaPlayerEvent.EventType eventType, ErrorCode errorCode)
     {
-        if (arg1 == MediaPlayerEvent.EventType.ReadyToPlay)
+        if (eventType == MediaPlayerEvent.EventType.ReadyToPlay)
         {
             // Check main media player ready
-            if (arg0 == mainMediaPlayer)
+            if (mediaPlayer == mainMediaPlayer)
             {
                 firstVideoLoaded = true;
                 CurrentClipDurationMs = mainMediaPlayer.Info.GetDurationMs();
@@ -143,7 +143,7 @@ public class VideoManager : SingletonGameObject<VideoManager>
             CheckMediaPlayersReadyToPlay();
         }
 
-        if (arg1 == MediaPlayerEvent.EventType.FirstFrameReady && arg0 == mainMediaPlayer)
+        if (eventType == MediaPlayerEvent.EventType.FirstFrameReady && mediaPlayer == mainMediaPlayer)
         {
             // Some videos don;t trigger ReadyToPlay, so we check one here
             firstVideoLoaded = true;
@@ -151,9 +151,9 @@ public class VideoManager : SingletonGameObject<VideoManager>
         }
 
         // We put the bool in a dict for when we have more than 2 videos.
-        if(arg1 == MediaPlayerEvent.EventType.FinishedSeeking)
+        if(eventType == MediaPlayerEvent.EventType.FinishedSeeking)
         {
-            seekFinishedDict[arg0] = true;
+            seekFinishedDict[mediaPlayer] = true;
             CheckSeekFinished();
         }
     }

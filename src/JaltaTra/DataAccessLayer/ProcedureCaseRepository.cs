@@ -20,8 +20,8 @@ namespace JaltaTra.DataAccessLayer
             {
                 queryString = queryString + (queryString.Length == 0 ? "?" : "&") + "keyword=" + Uri.EscapeDataString(keyword);
             }
-            var procedures = await SingletonObject<JalviZaRestClient>.Instance.Get<ProcedureCasesDTO>(JalviZaConstants.RestProcedureCasesPath + queryString);
-            return procedures.Data;
+            var procedureCases = await SingletonObject<JalviZaRestClient>.Instance.Get<ProcedureCasesDTO>(JalviZaConstants.RestProcedureCasesPath + queryString);
+            return procedureCases.Data;
         }
 
         public async Task<ProcedureCaseDTO> GetProcedureCase(int procedureCaseId)

@@ -87,11 +87,11 @@ namespace JalviZa.ViewControllers
 
         private async Task CheckAccount()
         {
-            var accountExists = SingletonObject<JalviZaApplicationManager>.Instance.FindExistingAccount();
+            var existingAccount = SingletonObject<JalviZaApplicationManager>.Instance.FindExistingAccount();
 
-            if (accountExists != null && accountExists.IsAccessTokenValid(JalviZaConstants.RefreshMinutes))
+            if (existingAccount != null && existingAccount.IsAccessTokenValid(JalviZaConstants.RefreshMinutes))
             {
-                SingletonObject<JalviZaApplicationManager>.Instance.SetAccount(accountExists);
+                SingletonObject<JalviZaApplicationManager>.Instance.SetAccount(existingAccount);
                 await SingletonObject<JalviZaApplicationManager>.Instance.CheckClientVersion();
 
                 var user = await SingletonObject<JalviZaApplicationManager>.Instance.GetCurrentUser();

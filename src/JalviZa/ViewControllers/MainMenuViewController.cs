@@ -77,18 +77,18 @@ namespace JalviZa.ViewControllers
 
         public void CheckLogout()
         {
-            FsUIPopupViewController deletePopupVC = FsUIViewManager.Instance.OpenPopup(true);
-            deletePopupVC.SetTitle("Log out");
-            deletePopupVC.SetMessage($"Do you want to log out? Your data will not be removed.");
-            deletePopupVC.AddButton("Yes", () => Logout(deletePopupVC), false);
-            deletePopupVC.AddCancelButton("No");
-            deletePopupVC.Show();
+            FsUIPopupViewController logoutPopupVC = FsUIViewManager.Instance.OpenPopup(true);
+            logoutPopupVC.SetTitle("Log out");
+            logoutPopupVC.SetMessage($"Do you want to log out? Your data will not be removed.");
+            logoutPopupVC.AddButton("Yes", () => Logout(logoutPopupVC), false);
+            logoutPopupVC.AddCancelButton("No");
+            logoutPopupVC.Show();
         }
 
-        private async void Logout(FsUIPopupViewController deletePopupVC)
+        private async void Logout(FsUIPopupViewController logoutPopupVC)
         {
             SingletonObject<JalviZaApplicationManager>.Instance.DeleteAuthAccount();
-            deletePopupVC.Hide();
+            logoutPopupVC.Hide();
             Hide();
             FsUIViewController login = FsUIViewManager.Instance.GetViewController(JalviZaConstants.LoginViewController);
             login.Show();

@@ -54,8 +54,8 @@ namespace JalviZa.ViewControllers
         {
             btnFullscreen.onClick.RemoveAllListeners();
 
-            Button image = imgStep.GetComponent<Button>();
-            image.onClick.RemoveAllListeners();
+            Button imgStepButton = imgStep.GetComponent<Button>();
+            imgStepButton.onClick.RemoveAllListeners();
         }
 
         private void CleanSprite()

@@ -302,11 +302,11 @@ namespace JalviZa.ViewControllers
             try
             {
                 Debug.Log("MoveFolder: " + fromPath + ", to: " + toPath);
-                var imagesSourceDirectory = new System.IO.DirectoryInfo(fromPath);
-                var imagesTargetDirectory = new System.IO.DirectoryInfo(toPath);
-                if (imagesSourceDirectory.Exists)
+                var sourceDirectory = new System.IO.DirectoryInfo(fromPath);
+                var targetDirectory = new System.IO.DirectoryInfo(toPath);
+                if (sourceDirectory.Exists)
                 {
-                    CopyDir.CopyAll(imagesSourceDirectory, imagesTargetDirectory);
+                    CopyDir.CopyAll(sourceDirectory, targetDirectory);
                 }
             }
             catch (Exception e)

@@ -93,17 +93,17 @@ namespace TeldeVik.MvcGui
 
             if (cell_go != null)
             {
-                FsUIGenericTableViewCell<T> tabVi = cell_go.GetComponent<FsUIGenericTableViewCell<T>>();
-                if (tabVi != null)
+                FsUIGenericTableViewCell<T> tableViewCell = cell_go.GetComponent<FsUIGenericTableViewCell<T>>();
+                if (tableViewCell != null)
                 {
                     if (cameFromRecycle)
                     {
-                        tabVi.RecycleCell();
+                        tableViewCell.RecycleCell();
                     }
-                    tabVi.SetIndex(index);
-                    tabVi.UpdateCell(Data[index]);
-                    tabVi.OnTableViewCellClicked -= TableViewCell_OnTableViewCellClicked;
-                    tabVi.OnTableViewCellClicked += TableViewCell_OnTableViewCellClicked;
+                    tableViewCell.SetIndex(index);
+                    tableViewCell.UpdateCell(Data[index]);
+                    tableViewCell.OnTableViewCellClicked -= TableViewCell_OnTableViewCellClicked;
+                    tableViewCell.OnTableViewCellClicked += TableViewCell_OnTableViewCellClicked;
                 }
                 else
                 {
@@ -125,10 +125,10 @@ namespace TeldeVik.MvcGui
 
         public override void DestroyCell(GameObject cellGO)
         {
-            FsUIGenericTableViewCell<T> tabVi = cellGO.GetComponent<FsUIGenericTableViewCell<T>>();
-            tabVi.OnTableViewCellClicked -= TableViewCell_OnTableViewCellClicked;//from another controller now
-            tabVi.RecycleCell();
-            tabVi.DestroyCell();
+            FsUIGenericTableViewCell<T> tableViewCell = cellGO.GetComponent<FsUIGenericTableViewCell<T>>();
+            tableViewCell.OnTableViewCellClicked -= TableViewCell_OnTableViewCellClicked;//from another controller now
+            tableViewCell.RecycleCell();
+            tableViewCell.DestroyCell();
         }
     }
 }

@@ -65,8 +65,8 @@ namespace TeldeVik.MvcGui
         {
             if (OnDragBegan != null)
             {
-                MultiTouchPointerEventData o = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
-                OnDragBegan(this, new GenericEventArgs<MultiTouchPointerEventData>(o));
+                MultiTouchPointerEventData multiTouchEventData = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
+                OnDragBegan(this, new GenericEventArgs<MultiTouchPointerEventData>(multiTouchEventData));
             }
         }
         #endregion
@@ -76,8 +76,8 @@ namespace TeldeVik.MvcGui
         {
             if (OnDragEnded != null)
             {
-                MultiTouchPointerEventData o = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
-                OnDragEnded(this, new GenericEventArgs<MultiTouchPointerEventData>(o));
+                MultiTouchPointerEventData multiTouchEventData = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
+                OnDragEnded(this, new GenericEventArgs<MultiTouchPointerEventData>(multiTouchEventData));
             }
         }
         #endregion
@@ -115,8 +115,8 @@ namespace TeldeVik.MvcGui
 
             if (OnDragged != null)
             {
-                MultiTouchPointerEventData o = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
-                OnDragged(this, new GenericEventArgs<MultiTouchPointerEventData>(o));
+                MultiTouchPointerEventData multiTouchEventData = new MultiTouchPointerEventData(eventData, eventData.pointerId == firstFingerId, eventData.pointerId == secondFingerId, pointers.Count);
+                OnDragged(this, new GenericEventArgs<MultiTouchPointerEventData>(multiTouchEventData));
             }
         }
         #endregion

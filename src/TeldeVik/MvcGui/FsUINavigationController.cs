@@ -44,8 +44,8 @@ namespace TeldeVik.MvcGui
         {
             while (viewControllerStack.Count > 0)
             {
-                var o = viewControllerStack.Pop();
-                o.Hide();
+                var viewController = viewControllerStack.Pop();
+                viewController.Hide();
             }
         }
 
@@ -71,8 +71,8 @@ namespace TeldeVik.MvcGui
             {
                 return;
             }
-            var vci = viewControllerStack.Pop();
-            vci.Hide();
+            var viewController = viewControllerStack.Pop();
+            viewController.Hide();
             viewControllerStack.Peek().Show();
         }
     }

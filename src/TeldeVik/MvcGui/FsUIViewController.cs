@@ -397,8 +397,8 @@ namespace TeldeVik.MvcGui
 		
 		protected void CreateMask()
 		{
-			FsUIView tempMask = ResourceCache.Load<FsUIView>(FsUIViewManager.Instance.settings.fullscreenMask);
-			mask = Instantiate(tempMask);
+			FsUIView maskPrefab = ResourceCache.Load<FsUIView>(FsUIViewManager.Instance.settings.fullscreenMask);
+			mask = Instantiate(maskPrefab);
 			AddToCanvas(mask);
 			mask.Show();
 		}

@@ -231,8 +231,8 @@ namespace TeldeVik.MvcGui
 		public FsUINavigationController CreateNavigationController()
 		{
 			GameObject gameObject = new GameObject("NavigationController");
-			FsUINavigationController navBar = gameObject.AddComponent<FsUINavigationController>();
-			return navBar;
+			FsUINavigationController navigationController = gameObject.AddComponent<FsUINavigationController>();
+			return navigationController;
 		}
 
 		/// <summary>
