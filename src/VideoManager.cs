@@ -240,11 +240,9 @@ public class VideoManager : SingletonGameObject<VideoManager>
 
     public async Task SeekAll(float timeMs)
     {
-        int count = 0;
         foreach(MediaPlayer mp in mediaPlayers)
         {
             mp.Control.Seek(timeMs);
-            count++;
         }
 
         await Task.Delay(200);

@@ -54,34 +54,29 @@ namespace EllaBex.Auth
         public override async Task<AuthAccount> SignInAsync(CancellationToken cancellationToken)
         {
             PasswordGrantRequest req = new PasswordGrantRequest(this.clientId, this.clientSecret, this.Username, this.Password);
-            PasswordGrantResponse body;
+            PasswordGrantResponse body = await this.logintask(req);
+
+            if (body == null)
+            {
+                this.SetError("Unknown error");
+                return null;
+            }
+
+            if (!string.IsNullOrEmpty(body.Error))
+            {
+                this.SetError(body.Message);
+                return null;
+            }
+
+            PasswordGrantAuthAccount account = new PasswordGrantAuthAccount("dliveuser");
+            account.TokenType = body.TokenType;
+            account.ExpiresInSec = body.ExpiresIn;
+            account.AccessToken = body.AccessToken;
+            account.RefreshToken = body.RefreshToken;
 
 
-            body = await this.logintask(req);
-
-
-
-                if (body == null)
-                {
-                    this.SetError("Unknown error");
-                    return null;
-                }
-
-                if (!string.IsNullOrEmpty(body.Error))
-                {
-                    this.SetError(body.Message);
-                    return null;
-                }
-
-                PasswordGrantAuthAccount account = new PasswordGrantAuthAccount("dliveuser");
-                account.TokenType = body.TokenType;
-                account.ExpiresInSec = body.ExpiresIn;
-                account.AccessToken = body.AccessToken;
-                account.RefreshToken = body.RefreshToken;
-
-
-                this.SetSucceeded(account);
-                return account;
+            this.SetSucceeded(account);
+            return account;
         }
 
 

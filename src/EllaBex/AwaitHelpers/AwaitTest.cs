@@ -77,9 +77,7 @@ namespace EllaBex.AwaitHelpers
         private async Task RunUnityWebrequestTestAsync()
         {
             Debug.Log("RunUnityWebrequestTestAsync, Time: " + Time.time);
-            UnityWebRequest request;
-
-            request = UnityWebRequest.Get("https://api.ipify.org?format=json");
+            UnityWebRequest request = UnityWebRequest.Get("https://api.ipify.org?format=json");
             await request.SendWebRequest();
 
             Debug.Log(request.downloadHandler.text);

@@ -30,18 +30,17 @@ namespace JaltaTra.DataLayer
 
                 await new WaitForMainThread();
 
-                Task t1 = connection.CreateTableAsync<Specialty>();
-                Task t2 = connection.CreateTableAsync<Procedure>();
-                Task t3 = connection.CreateTableAsync<ProcedureCase>();
-                Task t4 = connection.CreateTableAsync<ProcedureStep>();
-                Task t5 = connection.CreateTableAsync<ProcedureStepVideo>();
-                Task t6 = connection.CreateTableAsync<CameraViewpoint>();
-                Task t7 = connection.CreateTableAsync<ProcedureCaseViewpoint>();
-                Task t8 = connection.CreateTableAsync<VideoResolution>();
-                Task t9 = connection.CreateTableAsync<ProcedureCaseVideoResolution>();
-                Task t10 = connection.CreateTableAsync<Image>();
-
-                await Task.WhenAll(t1, t2, t3, t4, t5, t6, t7, t8, t9, t10);
+                await Task.WhenAll(
+                    connection.CreateTableAsync<Specialty>(),
+                    connection.CreateTableAsync<Procedure>(),
+                    connection.CreateTableAsync<ProcedureCase>(),
+                    connection.CreateTableAsync<ProcedureStep>(),
+                    connection.CreateTableAsync<ProcedureStepVideo>(),
+                    connection.CreateTableAsync<CameraViewpoint>(),
+                    connection.CreateTableAsync<ProcedureCaseViewpoint>(),
+                    connection.CreateTableAsync<VideoResolution>(),
+                    connection.CreateTableAsync<ProcedureCaseVideoResolution>(),
+                    connection.CreateTableAsync<Image>());
 
                 Debug.Log("CreateTables end");
             }

@@ -44,7 +44,6 @@ namespace TeldeVik.MvcGui
             this.platform = platform;
             var windowSize = GetScreenSize();
             currentWindowSize = windowSize;
-            string orientation = Screen.orientation.ToString();
             Debug.Log(string.Format("FsUILayoutSwitcher ActivateLayout for platform '{0}' , screensize '{1}', orientation '{2}'", platform, windowSize.ToString(), Screen.orientation.ToString()));
 
             var versions = layouts.Where(arg => String.Equals(arg.platform, platform, StringComparison.OrdinalIgnoreCase)).OrderByDescending(arg => arg.minScreenSize).ToList();

@@ -26,7 +26,7 @@ namespace TeldeVik.MvcGui
 			TabDidChange (castedTab);
 
             if (OnTabChanged != null)
-                OnTabChanged(this, new FsUITabEventArgs((FsUITab)tab));
+                OnTabChanged(this, new FsUITabEventArgs(castedTab));
 		}
 
 		protected override void DisableTab (FsUITabBase tab)

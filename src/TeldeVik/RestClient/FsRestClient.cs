@@ -154,8 +154,7 @@ namespace TeldeVik.RestClient
                 if (response != null)
                 {
                     FsRestResponse<TContent> returnResponse = new FsRestResponse<TContent>(response);
-                    TContent tContent;
-                    tContent = default;
+                    TContent tContent = default;
                     if (!string.IsNullOrEmpty(response.Content))
                     {
                         Deserialize<TContent>(response.Content, out tContent);
@@ -222,8 +221,7 @@ namespace TeldeVik.RestClient
                 {
                     FsRestResponse<TContent> returnResponse = new FsRestResponse<TContent>(response);
 
-                    TContent tContent;
-                    tContent = default;
+                    TContent tContent = default;
                     if (!string.IsNullOrEmpty(response.Content))
                     {
                         Deserialize<TContent>(response.Content, out tContent);
@@ -377,8 +375,6 @@ namespace TeldeVik.RestClient
         public async Task<FsRestResponse> DownloadFile(string action,  string localPath, CancellationToken token)
         {
             Uri actionUri = new Uri(BaseUri, action);
-            string localFilePath = localPath;
-
             try
             {
                 UnityEngine.Debug.Log("DownloadFile start");
@@ -388,7 +384,7 @@ namespace TeldeVik.RestClient
                 // Writes the body straight to localPath. FsRestResponse skips DownloadHandlerFile,
                 // so Content stays null.
                 unityWebRequest.downloadHandler.Dispose();
-                unityWebRequest.downloadHandler = new DownloadHandlerFile(localFilePath);
+                unityWebRequest.downloadHandler = new DownloadHandlerFile(localPath);
 
                 UnityWebRequestAsyncOperation webRequestAsyncOperation = unityWebRequest.SendWebRequest();
                 await FileDownloadProgressRoutine(webRequestAsyncOperation, token);
